@@ -1,0 +1,173 @@
+// The host's part (Unity's place): starts the stand-in servers, loads the scene's root prefabs from Resources/Scene,
+// plays the player loop and reads one host command a line from standard input (see README.md).
+using System;
+using System.Collections;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Reflection;
+using Newtonsoft.Json;
+using StandInServers;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+static class Program
+{
+    const BindingFlags Members = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+
+    static void Main()
+    {
+        using var backend = new BackendServer();
+        Environment.SetEnvironmentVariable("VRMEETING_SERVER_URL", backend.Url);
+        LoadScene();
+        EngineHost.Step();
+        string line;
+        while ((line = Console.ReadLine()) != null)
+        {
+            var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0 || words[0].StartsWith("#")) continue;
+            try
+            {
+                Run(words[0], words.Skip(1).ToArray());
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine($"! {(e as TargetInvocationException)?.InnerException?.Message ?? e.Message}");
+            }
+        }
+    }
+
+    /// <summary>The scene's root objects: every prefab in Resources/Scene, named as in a scene (no "(Clone)").</summary>
+    static void LoadScene()
+    {
+        foreach (var file in Directory.GetFiles(Path.Combine(Application.dataPath, "Resources", "Scene"), "*.json").OrderBy(f => f))
+        {
+            var root = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scene/" + Path.GetFileNameWithoutExtension(file)));
+            root.name = Path.GetFileNameWithoutExtension(file);
+        }
+    }
+
+    static void Run(string command, string[] args)
+    {
+        switch (command)
+        {
+            case "scene":
+                SceneManager.LoadScene(args[0]);
+                break;
+            case "new":
+                var created = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(args[0]) ?? throw new ArgumentException("No prefab " + args[0]));
+                if (args.Length > 1) created.name = args[1];
+                Console.WriteLine("= " + created.name);
+                break;
+            case "call":
+                var (target, type) = Target(args[0]);
+                var owners = target is GameObject go ? go.GetComponents<Component>().Prepend<object>(go) : new[] { target };
+                var (method, owner) = owners.SelectMany(o => o.GetType().GetMethods(Members).Select(m => (m, o))).FirstOrDefault(c => c.m.Name == args[1]
+                    && c.m.GetParameters().Count(p => !typeof(Delegate).IsAssignableFrom(p.ParameterType)) == args.Length - 2);
+                if (method == null) throw new ArgumentException($"{args[0]} has no method {args[1]} taking {args.Length - 2} values");
+                var values = args.Skip(2).GetEnumerator();
+                var result = method.Invoke(method.IsStatic ? null : owner, method.GetParameters().Select(p =>
+                    typeof(Delegate).IsAssignableFrom(p.ParameterType) ? Callback(p.ParameterType, p.Name) : Parse(values.MoveNext() ? (string)values.Current : null, p.ParameterType)).ToArray());
+                if (method.ReturnType != typeof(void)) Console.WriteLine("= " + Format(result));
+                break;
+            case "set":
+                (target, type) = Target(args[0]);
+                Member(type, args[1]).set(target, string.Join(" ", args.Skip(2)));
+                break;
+            case "print":
+                (target, type) = Target(args[0]);
+                Console.WriteLine("= " + Format(Member(type, args[1]).get(target)));
+                break;
+            case "event":
+                var eventType = FindType(args[0]);
+                var constructor = eventType.GetConstructors().FirstOrDefault(c => c.GetParameters().Length == args.Length - 1)
+                    ?? throw new ArgumentException($"{eventType.Name} takes no {args.Length - 1} values");
+                var theEvent = constructor.Invoke(constructor.GetParameters().Select((p, i) => Parse(args[i + 1], p.ParameterType)).ToArray());
+                typeof(CommonComponent.EventBus).GetMethod("TriggerEvent").MakeGenericMethod(eventType).Invoke(null, new[] { theEvent });
+                break;
+            case "key":
+                EngineHost.PressKey(Enum.Parse<KeyCode>(args[0], true));
+                break;
+            case "wait":
+                EngineHost.Run(float.Parse(args[0], CultureInfo.InvariantCulture));
+                break;
+            default:
+                throw new ArgumentException("Unknown command " + command);
+        }
+    }
+
+    /// <summary>An object by name or path (inactive ones too), or "object/Component" for one of its components.</summary>
+    static (object, Type) Target(string path)
+    {
+        var found = Find(path);
+        if (found != null) return (found, typeof(GameObject));
+        int slash = path.LastIndexOf('/');
+        var owner = slash > 0 ? Find(path.Substring(0, slash)) : null;
+        var component = owner?.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == path.Substring(slash + 1));
+        if (component == null) throw new ArgumentException("No object " + path);
+        return (component, component.GetType());
+    }
+
+    static GameObject Find(string path)
+    {
+        var all = SceneManager.GetActiveScene().GetRootGameObjects().SelectMany(r => Descendants(r.transform)).ToList();
+        return all.FirstOrDefault(go => go.name == path) ?? all.FirstOrDefault(go => PathOf(go.transform) == path);
+    }
+
+    static System.Collections.Generic.IEnumerable<GameObject> Descendants(Transform t) =>
+        t.Cast<Transform>().SelectMany(Descendants).Prepend(t.gameObject);
+
+    static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+
+    static (Func<object, object> get, Action<object, string> set) Member(Type type, string name)
+    {
+        for (var t = type; t != null; t = t.BaseType)
+        {
+            if (t.GetField(name, Members | BindingFlags.DeclaredOnly) is FieldInfo field)
+                return (field.GetValue, (o, v) => field.SetValue(o, Parse(v, field.FieldType)));
+            if (t.GetProperty(name, Members | BindingFlags.DeclaredOnly) is PropertyInfo property)
+                return (property.GetValue, (o, v) => property.SetValue(o, Parse(v, property.PropertyType)));
+        }
+        throw new ArgumentException($"{type.Name} has no member {name}");
+    }
+
+    static object Parse(string text, Type type)
+    {
+        if (text == null || text == "null") return type.IsValueType ? Activator.CreateInstance(type) : null;
+        if (type == typeof(string) || type == typeof(object)) return text;
+        if (type.IsEnum) return Enum.Parse(type, text, true);
+        if (type.IsPrimitive) return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+        return JsonConvert.DeserializeObject(text, type);
+    }
+
+    /// <summary>A callback for a delegate parameter: it prints its arguments.</summary>
+    static Delegate Callback(Type delegateType, string name)
+    {
+        var invoke = delegateType.GetMethod("Invoke");
+        var parameters = invoke.GetParameters().Select(p => Expression.Parameter(p.ParameterType, p.Name)).ToArray();
+        Expression body = Expression.Call(typeof(Program).GetMethod(nameof(PrintCallback), BindingFlags.Static | BindingFlags.NonPublic),
+            Expression.Constant(name), Expression.NewArrayInit(typeof(object), parameters.Select(p => Expression.Convert(p, typeof(object)))));
+        if (invoke.ReturnType != typeof(void)) body = Expression.Block(body, Expression.Default(invoke.ReturnType));
+        return Expression.Lambda(delegateType, body, parameters).Compile();
+    }
+
+    static void PrintCallback(string name, object[] args) => Console.WriteLine($"> {name}({string.Join(", ", args.Select(Format))})");
+
+    static string Format(object value)
+    {
+        switch (value)
+        {
+            case null: return "null";
+            case UnityEngine.Object o: return o ? o.name : "null";
+            case string s: return s;
+            case IEnumerable items: return "[" + string.Join(", ", items.Cast<object>().Select(Format)) + "]";
+        }
+        if (value.GetType().IsPrimitive || value.GetType().IsEnum) return Convert.ToString(value, CultureInfo.InvariantCulture);
+        try { return JsonConvert.SerializeObject(value, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore }); }
+        catch (Exception) { return value.ToString(); }
+    }
+
+    static Type FindType(string name) => AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
+        .FirstOrDefault(t => t.FullName == name || t.Name == name) ?? throw new ArgumentException("No type " + name);
+}

@@ -1,0 +1,11 @@
+namespace VRMeeting.AI
+{
+    public enum AiSolutionStatus
+    {
+        Standby,
+        Listening,
+        Processing,
+        Responding,
+        AudioPlayingFinished,
+    }
+}
