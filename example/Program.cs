@@ -21,6 +21,8 @@ static class Program
         using var backend = new BackendServer();
         Environment.SetEnvironmentVariable("VRMEETING_SERVER_URL", backend.Url);
         LoadScene();
+        // The app's state machine is outside this part: the host shows where a state asks to go.
+        CommonComponent.EventBus.StartListeningEvent<VRMeeting.Events.AppEvents.StateToChangeEvent>(e => Console.WriteLine($"> StateToChangeEvent({e.action})"));
         EngineHost.Step();
         string line;
         while ((line = Console.ReadLine()) != null)
@@ -120,8 +122,16 @@ static class Program
 
     static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 
+    /// <summary>A field or property by name; "A.B.C" walks through the members on the way.</summary>
     static (Func<object, object> get, Action<object, string> set) Member(Type type, string name)
     {
+        int dot = name.IndexOf('.');
+        if (dot > 0)
+        {
+            var outer = Member(type, name.Substring(0, dot));
+            return (o => Member(outer.get(o).GetType(), name.Substring(dot + 1)).get(outer.get(o)),
+                (o, v) => Member(outer.get(o).GetType(), name.Substring(dot + 1)).set(outer.get(o), v));
+        }
         for (var t = type; t != null; t = t.BaseType)
         {
             if (t.GetField(name, Members | BindingFlags.DeclaredOnly) is FieldInfo field)
@@ -164,7 +174,7 @@ static class Program
             case IEnumerable items: return "[" + string.Join(", ", items.Cast<object>().Select(Format)) + "]";
         }
         if (value.GetType().IsPrimitive || value.GetType().IsEnum) return Convert.ToString(value, CultureInfo.InvariantCulture);
-        try { return JsonConvert.SerializeObject(value, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore }); }
+        try { return JsonConvert.SerializeObject(value, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore, Converters = { new Newtonsoft.Json.Converters.StringEnumConverter() } }); }
         catch (Exception) { return value.ToString(); }
     }
 

@@ -14,6 +14,7 @@ namespace VRMeeting.Users
     public class User
     {
         public Profile Profile = new Profile();
+        public UserAvatarInfo AvatarInfo = new UserAvatarInfo();
     }
 
     /// <summary>

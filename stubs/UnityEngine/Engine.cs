@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 
@@ -15,7 +14,7 @@ namespace UnityEngine
     public static class EngineHost
     {
         public const float FrameTime = 1f / 30f;
-        internal static readonly List<Task> pendingWork = new List<Task>();
+        internal static readonly List<Networking.UnityWebRequestAsyncOperation> pendingWork = new List<Networking.UnityWebRequestAsyncOperation>();
 
         public static void Step(float deltaTime = FrameTime)
         {
@@ -23,12 +22,15 @@ namespace UnityEngine
             Time.time += deltaTime;
             Time.frameCount++;
             Input.BeginFrame();
-            // Work the engine does off the main thread (web requests) is finished before the frame looks at it.
+            // Web requests are finished before the frame looks at them; their completed events run here.
+            List<Networking.UnityWebRequestAsyncOperation> finished;
             lock (pendingWork)
             {
-                Task.WaitAll(pendingWork.ToArray(), TimeSpan.FromSeconds(30));
-                pendingWork.Clear();
+                Task.WaitAll(pendingWork.Select(o => o.task).ToArray(), TimeSpan.FromSeconds(30));
+                finished = pendingWork.Where(o => o.isDone).ToList();
+                pendingWork.RemoveAll(finished.Contains);
             }
+            finished.ForEach(o => o.Complete());
             var behaviours = Scene.objects.ToList().SelectMany(go => go.components.OfType<MonoBehaviour>()).ToList();
             foreach (var b in behaviours.Where(b => !b.started && b.isActiveAndEnabled && !b.destroyed))
             {
@@ -94,6 +96,9 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public virtual bool isDone { get; internal set; }
+        /// <summary>Raised on the main thread once the operation is done.</summary>
+        public event Action<AsyncOperation> completed;
+        internal void Complete() => completed?.Invoke(this);
     }
 
     public sealed class Coroutine : YieldInstruction

@@ -84,7 +84,7 @@ namespace UnityEngine.Networking
             foreach (var header in headers)
                 if (!message.Headers.TryAddWithoutValidation(header.Key, header.Value)) message.Content?.Headers.TryAddWithoutValidation(header.Key, header.Value);
             operation = new UnityWebRequestAsyncOperation { webRequest = this, task = Send() };
-            lock (EngineHost.pendingWork) EngineHost.pendingWork.Add(operation.task);
+            lock (EngineHost.pendingWork) EngineHost.pendingWork.Add(operation);
             return operation;
         }
 

@@ -131,7 +131,16 @@ namespace VRMeeting.States.AppStates
 
         private void RequestSelfAvatarDataFromServer()
         {
-            Debug.LogError("[VRMeetingWaitForEnterAvatarCodeState::RequestSelfAvatarDataFromServer] The function is empty!!!");
+            string avatarKey = VRMeetingDataManager.instance.UsersData.Me.AvatarInfo.AvatarKey;
+
+            VrMeetingWebServiceHelper webService = new VrMeetingWebServiceHelper();
+
+            RetrieveAvatarDataInputData input = new RetrieveAvatarDataInputData();
+            input.avatarKey = avatarKey;
+
+            webService.RetrieveAvatarDataRequest(input,
+                (string avatarDataJson) => OnGetAvatarDataSucceed(JsonUtility.FromJson<VRAvatarModelData>(avatarDataJson), avatarKey),
+                OnGetAvatarDataFailed);
         }
 
         private void OnGetAvatarDataSucceed(VRAvatarModelData avatarData, string avatarKey)
@@ -162,6 +171,18 @@ namespace VRMeeting.States.AppStates
 
         private void OnGetAvatarDataFailed(string errorMessage)
         {
+            avatarDataFailedCount++;
+            if (avatarDataFailedCount < avatarDataMaxFailedCount)
+            {
+                Debug.LogError("[VRMeetingWaitForEnterAvatarCodeState::OnGetAvatarDataFailed] Failed count: " + avatarDataFailedCount + ", keep retrying...");
+                RequestSelfAvatarDataFromServer();
+                return;
+            }
+
+            Debug.LogError("[VRMeetingWaitForEnterAvatarCodeState::OnGetAvatarDataFailed] Error Message: " + errorMessage);
+            waitForEnterAvatarCodeMenuController.DisableLoading();
+            waitForEnterAvatarCodeMenuController.SetErrorMessage(errorMessage);
+            isWaitingForAvatarKeyAndViveportCallback = false;
         }
 
         private void RequestSelfAvatarSnapshotFromServer()

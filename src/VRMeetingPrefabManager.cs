@@ -1,0 +1,32 @@
+using System;
+using UnityEngine;
+
+namespace VRMeeting
+{
+    /// <summary>
+    /// The prefabs the app instantiates, by the part of the app that uses them.
+    /// </summary>
+    public class VRMeetingPrefabManager : MonoBehaviour
+    {
+        [Serializable]
+        public class LobbyMenuPrefabs
+        {
+            public GameObject waitForEneterAvatarCodePrefab;
+        }
+
+        [Serializable]
+        public class LobbyPrefabs
+        {
+            public LobbyMenuPrefabs MenuPrefabsCategory = new LobbyMenuPrefabs();
+        }
+
+        public static VRMeetingPrefabManager instance;
+
+        public LobbyPrefabs LobbyPrefab = new LobbyPrefabs();
+
+        private void Awake()
+        {
+            instance = this;
+        }
+    }
+}
