@@ -20,8 +20,23 @@ namespace VRMeeting
             public LobbyMenuPrefabs MenuPrefabsCategory = new LobbyMenuPrefabs();
         }
 
+        [Serializable]
+        public class DynamicBoardPrefabs
+        {
+            public GameObject ftuSelectOrgUiPrefab;
+            public GameObject ftuSelectBuildingUiPrefab;
+            public GameObject ftuNewSelectBuildingUiPrefab;
+        }
+
+        [Serializable]
+        public class InitPrefabs
+        {
+            public DynamicBoardPrefabs DynamicBoardCategory = new DynamicBoardPrefabs();
+        }
+
         public static VRMeetingPrefabManager instance;
 
+        public InitPrefabs InitPrefab = new InitPrefabs();
         public LobbyPrefabs LobbyPrefab = new LobbyPrefabs();
 
         private void Awake()

@@ -1,4 +1,5 @@
 using System;
+using VRMeeting.Viverse.VFB.OMC;
 
 namespace VRMeeting.Users
 {
@@ -15,6 +16,7 @@ namespace VRMeeting.Users
     {
         public Profile Profile = new Profile();
         public UserAvatarInfo AvatarInfo = new UserAvatarInfo();
+        public VfbUserInfo MyVfbUserInfo;
     }
 
     /// <summary>

@@ -19,6 +19,7 @@ namespace StandInServers
         /// <summary>The seed data, changed by the requests that store something.</summary>
         public JObject Data { get; }
         public string Url { get; }
+        readonly long started = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 
         public BackendServer()
         {
@@ -29,6 +30,18 @@ namespace StandInServers
                 ["/api/avatar/register"] = RegisterAvatarKey,
                 ["/api/avatar/data"] = AvatarData,
                 ["/api/avatar/snapshot"] = AvatarSnapshot,
+                ["/api/org/meetings/by-type"] = r => Meetings(m => (string)m["orgId"] == (string)r["orgId"] && (string)m["orgMeetingType"] == (string)r["orgMeetingType"]),
+                ["/api/org/meetings/multiple"] = r => Meetings(m => r["orgIds"].Values<string>().Contains((string)m["orgId"])),
+                ["/api/org/meetings/all"] = r => Meetings(m => (string)m["orgId"] == (string)r["orgId"]),
+                ["/api/org/meeting-type"] = MeetingType,
+                ["/api/org/user-validation"] = r => (200, IsOrgMember(Meeting((string)r["roomToken"]), (string)r["_user"]) ? "\"valid\"" : "\"invalid\""),
+                ["/api/room/lock-status"] = r => (200, Data["lockedRooms"].Values<string>().Contains((string)r["roomToken"]) ? "\"lock\"" : "\"unlock\""),
+                ["/api/dynamic-session/time-period"] = SessionsInWindow,
+                ["/api/dynamic-session/user-validation"] = DynamicSpaceValidation,
+                ["/api/user/selected-org"] = SaveSelectedOrg,
+                ["/api/omc/user-buildings"] = UserBuildings,
+                ["/api/omc/space-info"] = r => Meeting((string)r["token"]) is JToken space
+                    ? (200, new JObject { ["space"] = new JObject { ["is_owner"] = (string)space["owner"] == (string)r["_user"] } }.ToString()) : (404, $"No space {r["token"]}"),
             };
             var port = FreePort();
             Url = $"http://127.0.0.1:{port}";
@@ -59,6 +72,7 @@ namespace StandInServers
                     var text = await new StreamReader(context.Request.InputStream).ReadToEndAsync();
                     var request = string.IsNullOrWhiteSpace(text) ? new JObject() : JObject.Parse(text);
                     foreach (string key in context.Request.QueryString) request[key] = context.Request.QueryString[key];
+                    request["_user"] = context.Request.Headers["AuthKey"];
                     lock (Data)
                         answer = routes.TryGetValue(context.Request.Url.AbsolutePath, out var route) ? route(request) : (404, "No such endpoint");
                 }
@@ -107,6 +121,60 @@ namespace StandInServers
             if (!(Data["avatars"][(string)request["avatarKey"] ?? ""] is JObject avatar)) return (404, $"No snapshot for {request["avatarKey"]}");
             System.Threading.Thread.Sleep(TimeSpan.FromSeconds((double?)avatar["snapshotDelaySeconds"] ?? 0));
             return (200, avatar["snapshot"] == null ? new byte[0] : Convert.FromBase64String((string)avatar["snapshot"]));
+        }
+
+        JToken Meeting(string token) => Data["meetings"].FirstOrDefault(m => (string)m["roomToken"] == token);
+
+        bool IsOrgMember(JToken meeting, string userId) =>
+            meeting != null && Data["orgs"].Any(o => (string)o["orgId"] == (string)meeting["orgId"] && o["members"].Values<string>().Contains(userId));
+
+        static JObject MeetingModel(JToken meeting) => new JObject
+        {
+            ["roomToken"] = meeting["roomToken"], ["orgMeetingType"] = meeting["orgMeetingType"], ["belongToContainer"] = meeting["belongToContainer"] ?? ""
+        };
+
+        (int, object) Meetings(Func<JToken, bool> which) =>
+            (200, new JObject { ["meetings"] = new JArray(Data["meetings"].Where(which).Select(MeetingModel)) }.ToString());
+
+        (int, object) MeetingType(JObject request) =>
+            Meeting((string)request["roomToken"]) is JToken meeting ? (200, MeetingModel(meeting).ToString()) : (404, $"No meeting {request["roomToken"]}");
+
+        /// <summary>Session times in the seed are minutes from when the server started.</summary>
+        IEnumerable<JObject> Sessions(string token) => Data["dynamicSessions"].Where(d => (string)d["token"] == token).Select(d => new JObject
+        {
+            ["sessionStartTime"] = started + 60 * (long)d["startMinutes"], ["sessionEndTime"] = started + 60 * (long)d["endMinutes"],
+            ["removed"] = d["removed"], ["creatorAccountId"] = d["creatorAccountId"], ["invitees"] = d["invitees"]
+        });
+
+        (int, object) SessionsInWindow(JObject request) => (200, new JObject
+        {
+            ["sessions"] = new JArray(Sessions((string)request["token"])
+                .Where(d => (long)d["sessionStartTime"] < (long)request["endTimestamp"] && (long)d["sessionEndTime"] > (long)request["startTimestamp"]))
+        }.ToString());
+
+        /// <summary>Valid for a member of the space's org, or for one invited to the session running now.</summary>
+        (int, object) DynamicSpaceValidation(JObject request)
+        {
+            var user = (string)request["_user"];
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            bool invited = Sessions((string)request["token"]).Any(d => !(bool)d["removed"] && (long)d["sessionStartTime"] <= now && now < (long)d["sessionEndTime"]
+                && (d["invitees"]?.Values<string>().Contains(user) ?? false));
+            return (200, invited || IsOrgMember(Meeting((string)request["token"]), user) ? "\"valid\"" : "\"invalid\"");
+        }
+
+        (int, object) SaveSelectedOrg(JObject request)
+        {
+            Data["selectedOrgs"][(string)request["_user"] ?? ""] = new JObject { ["orgId"] = request["orgId"], ["containerToken"] = request["containerToken"] };
+            return (200, "\"ok\"");
+        }
+
+        /// <summary>The buildings (containers) of the user's orgs.</summary>
+        (int, object) UserBuildings(JObject request)
+        {
+            var user = (string)request["userId"];
+            var buildings = Data["meetings"].Where(m => (string)m["orgMeetingType"] == "container" && IsOrgMember(m, user))
+                .Select(m => new JObject { ["building_id"] = m["roomToken"], ["is_owner"] = (string)m["owner"] == user });
+            return (200, new JObject { ["buildings"] = new JArray(buildings) }.ToString());
         }
 
         public void Dispose() => listener.Close();
