@@ -16,13 +16,26 @@ static class Program
 {
     const BindingFlags Members = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 
-    static void Main()
+    /// <summary>Options: --player &lt;id&gt; --room &lt;name&gt; joins the room as that player. With VRMEETING_SERVER_URL set, the
+    /// servers there (another example's) are used instead of starting new ones.</summary>
+    static void Main(string[] options)
     {
-        using var backend = new BackendServer();
-        Environment.SetEnvironmentVariable("VRMEETING_SERVER_URL", backend.Url);
+        using var backend = string.IsNullOrEmpty(Environment.GetEnvironmentVariable("VRMEETING_SERVER_URL")) ? new BackendServer() : null;
+        if (backend != null)
+        {
+            Environment.SetEnvironmentVariable("VRMEETING_SERVER_URL", backend.Url);
+            Console.WriteLine("Stand-in servers at " + backend.Url);
+        }
         LoadScene();
-        // The app's state machine is outside this part: the host shows where a state asks to go.
-        CommonComponent.EventBus.StartListeningEvent<VRMeeting.Events.AppEvents.StateToChangeEvent>(e => Console.WriteLine($"> StateToChangeEvent({e.action})"));
+        int player = Array.IndexOf(options, "--player"), room = Array.IndexOf(options, "--room");
+        if (player >= 0 && room >= 0)
+        {
+            VRMeeting.VRMeetingDataManager.instance.UsersData.Me.Profile.Id = options[player + 1];
+            CommonComponent.NetworkManager.instance.JoinRoom(options[room + 1], options[player + 1]);
+        }
+        // Every event the program raises is printed, as the parts outside this one would receive it.
+        foreach (var eventType in typeof(CommonComponent.EventBus).Assembly.GetTypes().Where(t => t.Name.EndsWith("Event") && t.IsClass && !t.IsAbstract))
+            typeof(CommonComponent.EventBus).GetMethod("StartListeningEvent").MakeGenericMethod(eventType).Invoke(null, new object[] { Callback(typeof(Action<>).MakeGenericType(eventType), eventType.Name) });
         EngineHost.Step();
         string line;
         while ((line = Console.ReadLine()) != null)
@@ -164,6 +177,9 @@ static class Program
 
     static void PrintCallback(string name, object[] args) => Console.WriteLine($"> {name}({string.Join(", ", args.Select(Format))})");
 
+    /// <summary>An event as its fields.</summary>
+    static string FormatEvent(object e) => "{" + string.Join(", ", e.GetType().GetFields().Select(f => f.Name + ": " + Format(f.GetValue(e)))) + "}";
+
     static string Format(object value)
     {
         switch (value)
@@ -173,6 +189,7 @@ static class Program
             case string s: return s;
             case IEnumerable items: return "[" + string.Join(", ", items.Cast<object>().Select(Format)) + "]";
         }
+        if (value.GetType().Name.EndsWith("Event")) return FormatEvent(value);
         if (value.GetType().IsPrimitive || value.GetType().IsEnum) return Convert.ToString(value, CultureInfo.InvariantCulture);
         try { return JsonConvert.SerializeObject(value, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore, Converters = { new Newtonsoft.Json.Converters.StringEnumConverter() } }); }
         catch (Exception) { return value.ToString(); }

@@ -17,3 +17,15 @@ namespace CommonComponent.ObjectPool { }
 namespace CommonComponent.VRInput { }
 namespace CommonComponent.ControllerInput { }
 namespace PDS { }
+namespace VRMeeting.Events { }
+namespace VRMeeting.PDS { }
+namespace VRMeeting.HandModel { }
+namespace VRMeeting.BallPen { }
+namespace VRMeeting.ARAvatar.Simple { }
+namespace VRMeeting.Chat { }
+namespace VRMeeting.Events.VivePrivateLogInfo { }
+namespace VRMeeting.ViveVoiceCommand { }
+namespace VRMeeting.VIVE_Login { }
+namespace VRMeeting.UserAndRoom { }
+namespace VRMeeting.UserPage { }
+namespace Com.User { }

@@ -166,6 +166,7 @@ namespace VRMeeting.Multiplayer
         private void OnLocalPlayerMuteStateChangeEvent(VRMeeting.Events.VoiceChat.VoiceChatLocalPlayerMuteStateChangedEvent eventArg)
         {
             Debug.Log("[VRMeetingMultiplayerManager][OnLocalPlayerMuteStateChangeEvent] " + eventArg.isMute);
+            VRMeetingDataManager.instance.UsersData.SetMyIsMute(eventArg.isMute);
             SetLocalPlayerInfo();
         }
 

@@ -1,4 +1,5 @@
 using UnityEngine;
+using VRAvatar;
 using VRAvatar.AvatarData;
 
 namespace VRMeeting.Users
@@ -21,5 +22,8 @@ namespace VRMeeting.Users
         public VRAvatarModelData CurrentUsedAvatarData;
         public AvatarDataStatus AvatarSnapshotStatus = AvatarDataStatus.NoData;
         public Texture2D AvatarSnapshot;
+        public IKType IkType;
+        public EyeTrackingType EyeTrackingType;
+        public LipSyncType LipSyncType;
     }
 }

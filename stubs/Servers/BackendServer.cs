@@ -19,6 +19,8 @@ namespace StandInServers
         /// <summary>The seed data, changed by the requests that store something.</summary>
         public JObject Data { get; }
         public string Url { get; }
+        /// <summary>The room server the backend hands out.</summary>
+        public RoomRelay Relay { get; } = new RoomRelay();
         readonly long started = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 
         public BackendServer()
@@ -27,6 +29,7 @@ namespace StandInServers
             routes = new Dictionary<string, Func<JObject, (int, object)>>
             {
                 ["/api/room/join"] = JoinRoom,
+                ["/api/room/relay"] = r => (200, new JObject { ["host"] = "127.0.0.1", ["port"] = Relay.Port }.ToString()),
                 ["/api/avatar/register"] = RegisterAvatarKey,
                 ["/api/avatar/data"] = AvatarData,
                 ["/api/avatar/snapshot"] = AvatarSnapshot,
@@ -177,6 +180,10 @@ namespace StandInServers
             return (200, new JObject { ["buildings"] = new JArray(buildings) }.ToString());
         }
 
-        public void Dispose() => listener.Close();
+        public void Dispose()
+        {
+            listener.Close();
+            Relay.Dispose();
+        }
     }
 }

@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 
@@ -46,9 +47,16 @@ namespace UnityEngine
             Input.EndFrame();
         }
 
+        /// <summary>Steps frames for that long in engine time, keeping pace with the clock.</summary>
         public static void Run(float seconds)
         {
-            for (float end = Time.time + seconds - FrameTime / 2; Time.time < end;) Step();
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            for (float start = Time.time, end = start + seconds - FrameTime / 2; Time.time < end;)
+            {
+                Step();
+                var ahead = TimeSpan.FromSeconds(Time.time - start) - clock.Elapsed;
+                if (ahead > TimeSpan.Zero) Thread.Sleep(ahead);
+            }
         }
 
         public static void PressKey(KeyCode key) => Input.Press(key);
