@@ -27,11 +27,13 @@ static class Program
             Console.WriteLine("Stand-in servers at " + backend.Url);
         }
         LoadScene();
-        int player = Array.IndexOf(options, "--player"), room = Array.IndexOf(options, "--room");
+        int player = Array.IndexOf(options, "--player"), room = Array.IndexOf(options, "--room"), name = Array.IndexOf(options, "--name");
         if (player >= 0 && room >= 0)
         {
-            VRMeeting.VRMeetingDataManager.instance.UsersData.Me.Profile.Id = options[player + 1];
-            CommonComponent.NetworkManager.instance.JoinRoom(options[room + 1], options[player + 1]);
+            var profile = VRMeeting.VRMeetingDataManager.instance.UsersData.Me.Profile;
+            profile.Id = options[player + 1];
+            profile.Name = name >= 0 ? options[name + 1] : profile.Id;
+            CommonComponent.NetworkManager.instance.JoinRoom(options[room + 1], profile.Id, profile.Name);
         }
         // Every event the program raises is printed, as the parts outside this one would receive it.
         foreach (var eventType in typeof(CommonComponent.EventBus).Assembly.GetTypes().Where(t => t.Name.EndsWith("Event") && t.IsClass && !t.IsAbstract))
@@ -112,11 +114,14 @@ static class Program
         }
     }
 
-    /// <summary>An object by name or path (inactive ones too), or "object/Component" for one of its components.</summary>
+    /// <summary>An object by name or path (inactive ones too), "object/Component" for one of its components, or a
+    /// type with a static Instance (e.g. LanguageManager).</summary>
     static (object, Type) Target(string path)
     {
         var found = Find(path);
         if (found != null) return (found, typeof(GameObject));
+        var single = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes()).FirstOrDefault(t => t.Name == path)?.GetProperty("Instance", BindingFlags.Static | BindingFlags.Public);
+        if (single != null) return (single.GetValue(null), single.PropertyType);
         int slash = path.LastIndexOf('/');
         var owner = slash > 0 ? Find(path.Substring(0, slash)) : null;
         var component = owner?.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == path.Substring(slash + 1));
@@ -190,7 +195,7 @@ static class Program
             case IEnumerable items: return "[" + string.Join(", ", items.Cast<object>().Select(Format)) + "]";
         }
         if (value.GetType().Name.EndsWith("Event")) return FormatEvent(value);
-        if (value.GetType().IsPrimitive || value.GetType().IsEnum) return Convert.ToString(value, CultureInfo.InvariantCulture);
+        if (value.GetType().IsPrimitive || value.GetType().IsEnum || value.GetType().Namespace == "UnityEngine") return Convert.ToString(value, CultureInfo.InvariantCulture);
         try { return JsonConvert.SerializeObject(value, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore, Converters = { new Newtonsoft.Json.Converters.StringEnumConverter() } }); }
         catch (Exception) { return value.ToString(); }
     }

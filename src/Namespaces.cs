@@ -29,3 +29,4 @@ namespace VRMeeting.VIVE_Login { }
 namespace VRMeeting.UserAndRoom { }
 namespace VRMeeting.UserPage { }
 namespace Com.User { }
+namespace VRMeeting.Events.HostControl { }

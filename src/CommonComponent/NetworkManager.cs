@@ -70,6 +70,7 @@ namespace CommonComponent
     {
         public int networkId;
         public string playerId;
+        public string playerName;
         public Dictionary<string, string> properties = new Dictionary<string, string>();
     }
 
@@ -125,12 +126,12 @@ namespace CommonComponent
         /// <summary>
         /// Asks the backend where the room server is, connects and joins the room as the player.
         /// </summary>
-        public void JoinRoom(string inRoomName, string inPlayerId)
+        public void JoinRoom(string inRoomName, string inPlayerId, string inPlayerName)
         {
-            StartCoroutine(JoinRoomRoutine(inRoomName, inPlayerId));
+            StartCoroutine(JoinRoomRoutine(inRoomName, inPlayerId, inPlayerName));
         }
 
-        private IEnumerator JoinRoomRoutine(string inRoomName, string inPlayerId)
+        private IEnumerator JoinRoomRoutine(string inRoomName, string inPlayerId, string inPlayerName)
         {
             using (UnityWebRequest request = UnityWebRequest.Get(VRMeeting.VrMeetingWebServiceHelper.ServerUrl + "/api/room/relay"))
             {
@@ -160,7 +161,7 @@ namespace CommonComponent
                         // The connection was closed.
                     }
                 }) { IsBackground = true }.Start();
-                Write(new JObject { ["op"] = "join", ["room"] = inRoomName, ["playerId"] = inPlayerId });
+                Write(new JObject { ["op"] = "join", ["room"] = inRoomName, ["playerId"] = inPlayerId, ["playerName"] = inPlayerName });
             }
         }
 
@@ -253,7 +254,7 @@ namespace CommonComponent
 
         private void AddRemotePlayer(JObject inPlayer)
         {
-            PlayerInfo player = new PlayerInfo { networkId = (int)inPlayer["networkId"], playerId = (string)inPlayer["playerId"] };
+            PlayerInfo player = new PlayerInfo { networkId = (int)inPlayer["networkId"], playerId = (string)inPlayer["playerId"], playerName = (string)inPlayer["playerName"] };
             remotePlayers[player.networkId] = player;
             OnRemotePlayerJoined?.Invoke(player);
             SetRemoteProperties(player, (JObject)inPlayer["props"]);

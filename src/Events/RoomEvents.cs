@@ -143,6 +143,13 @@ namespace VRMeeting.Events.UI
     public class StopRecordingButtonClickEvent
     {
     }
+
+    /// <summary>
+    /// A click the user makes on the UI (for its sound).
+    /// </summary>
+    public class ClickEvent
+    {
+    }
 }
 
 namespace VRMeeting.Events.FriendGraph

@@ -171,7 +171,7 @@ namespace VRMeeting.Multiplayer
 
         private void OnRemotePlayerJoined(PlayerInfo inPlayer)
         {
-            VRMeetingDataManager.instance.UsersData.AddOnlineUser(inPlayer.playerId);
+            VRMeetingDataManager.instance.UsersData.AddOnlineUser(inPlayer.playerId, inPlayer.playerName);
         }
 
         private void OnRemotePlayerLeft(PlayerInfo inPlayer)

@@ -70,10 +70,11 @@ namespace VRMeeting.Users
             return playerId != null && onlineUsers.TryGetValue(playerId, out User user) ? user : null;
         }
 
-        public User AddOnlineUser(string playerId)
+        public User AddOnlineUser(string playerId, string playerName)
         {
             User user = new User();
             user.Profile.Id = playerId;
+            user.Profile.Name = playerName;
             onlineUsers[playerId] = user;
             return user;
         }

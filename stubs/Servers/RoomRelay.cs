@@ -19,7 +19,7 @@ namespace StandInServers
         class Player
         {
             public int networkId;
-            public string playerId, room;
+            public string playerId, playerName, room;
             public JObject props = new JObject();
             public StreamWriter writer;
             public void Send(JObject frame)
@@ -75,7 +75,7 @@ namespace StandInServers
 
         List<Player> Others(Player player) => players.Where(p => p != player && p.room == player.room).ToList();
 
-        static JObject Describe(Player p) => new JObject { ["networkId"] = p.networkId, ["playerId"] = p.playerId, ["props"] = p.props.DeepClone() };
+        static JObject Describe(Player p) => new JObject { ["networkId"] = p.networkId, ["playerId"] = p.playerId, ["playerName"] = p.playerName, ["props"] = p.props.DeepClone() };
 
         void Handle(Player player, JObject frame)
         {
@@ -84,6 +84,7 @@ namespace StandInServers
                 case "join":
                     player.networkId = ++nextNetworkId;
                     player.playerId = (string)frame["playerId"];
+                    player.playerName = (string)frame["playerName"];
                     player.room = (string)frame["room"];
                     player.Send(new JObject { ["op"] = "joined", ["networkId"] = player.networkId, ["players"] = new JArray(Others(player).Select(Describe)) });
                     var join = Describe(player);

@@ -61,6 +61,13 @@ namespace UnityEngine
 
         public static void PressKey(KeyCode key) => Input.Press(key);
 
+        /// <summary>The app goes to the background (true) or comes back (false): OnApplicationPause to every behaviour.</summary>
+        public static void Pause(bool paused)
+        {
+            foreach (var b in Scene.objects.ToList().SelectMany(go => go.components.OfType<MonoBehaviour>()).Where(b => b.isActiveAndEnabled))
+                Scene.Send(b, "OnApplicationPause", paused);
+        }
+
         /// <summary>Destroys every scene object, as leaving a play session does.</summary>
         public static void Reset()
         {

@@ -211,19 +211,20 @@ namespace UnityEngine
         }
 
         /// <summary>Calls a message on a behaviour by name, private methods included, as the engine does.</summary>
-        internal static void Send(MonoBehaviour behaviour, string message)
+        internal static void Send(MonoBehaviour behaviour, string message, params object[] args)
         {
             var key = (behaviour.GetType(), message);
             if (!messages.TryGetValue(key, out var method))
             {
+                var types = args.Select(a => a.GetType()).ToArray();
                 for (var type = key.Item1; method == null && type != typeof(MonoBehaviour); type = type.BaseType)
-                    method = type.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                    method = type.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, types, null);
                 messages[key] = method;
             }
             if (method == null) return;
             try
             {
-                var result = method.Invoke(behaviour, null);
+                var result = method.Invoke(behaviour, args);
                 if (result is IEnumerator routine) behaviour.StartCoroutine(routine);
             }
             catch (TargetInvocationException e)

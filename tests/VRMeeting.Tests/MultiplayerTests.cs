@@ -56,13 +56,13 @@ namespace VRMeeting.Tests
         void JoinBoth()
         {
             var roomName = "room-" + Interlocked.Increment(ref room);
-            NetworkManager.instance.JoinRoom(roomName, "user-alice");
+            NetworkManager.instance.JoinRoom(roomName, "user-alice", "Alice");
             EngineHost.Run(0.2f);
             bob.Connect("127.0.0.1", Backend.Relay.Port);
             bobWriter = new StreamWriter(bob.GetStream(), new UTF8Encoding(false)) { AutoFlush = true };
             var reader = new StreamReader(bob.GetStream());
             new Thread(() => { try { for (string l; (l = reader.ReadLine()) != null;) bobReceived.Enqueue(JObject.Parse(l)); } catch (IOException) { } }) { IsBackground = true }.Start();
-            BobSends(new JObject { ["op"] = "join", ["room"] = roomName, ["playerId"] = "user-bob" });
+            BobSends(new JObject { ["op"] = "join", ["room"] = roomName, ["playerId"] = "user-bob", ["playerName"] = "Bob" });
         }
 
         void BobSends(JObject frame)

@@ -42,6 +42,16 @@ namespace VRMeeting.Viverse.VFB.OMC
         public VfbSpace space;
     }
 
+    /// <summary>
+    /// The owner of a space.
+    /// </summary>
+    [Serializable]
+    public class VfbOwnerInfoBasic
+    {
+        public string id;
+        public string name;
+    }
+
     [Serializable]
     public class VfbOrgInfo
     {
