@@ -16,8 +16,8 @@ static class Program
 {
     const BindingFlags Members = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 
-    /// <summary>Options: --player &lt;id&gt; --room &lt;name&gt; joins the room as that player. With VRMEETING_SERVER_URL set, the
-    /// servers there (another example's) are used instead of starting new ones.</summary>
+    /// <summary>Options: --player &lt;id&gt; [--name &lt;name&gt;] --room &lt;room id&gt; --password &lt;password&gt; joins the room as that
+    /// player. With VRMEETING_SERVER_URL set, the servers there (another example's) are used instead of starting new ones.</summary>
     static void Main(string[] options)
     {
         using var backend = string.IsNullOrEmpty(Environment.GetEnvironmentVariable("VRMEETING_SERVER_URL")) ? new BackendServer() : null;
@@ -27,13 +27,18 @@ static class Program
             Console.WriteLine("Stand-in servers at " + backend.Url);
         }
         LoadScene();
-        int player = Array.IndexOf(options, "--player"), room = Array.IndexOf(options, "--room"), name = Array.IndexOf(options, "--name");
-        if (player >= 0 && room >= 0)
+        string Option(string name) => Array.IndexOf(options, name) is int i && i >= 0 && i + 1 < options.Length ? options[i + 1] : null;
+        if (Option("--player") != null && Option("--room") != null)
         {
+            // The app's room-join flow: the backend's room first, then the room server's room of the same token.
             var profile = VRMeeting.VRMeetingDataManager.instance.UsersData.Me.Profile;
-            profile.Id = options[player + 1];
-            profile.Name = name >= 0 ? options[name + 1] : profile.Id;
-            CommonComponent.NetworkManager.instance.JoinRoom(options[room + 1], profile.Id, profile.Name);
+            profile.Id = Option("--player");
+            profile.Name = Option("--name") ?? profile.Id;
+            CommonComponent.ManagerComponent<VRMeeting.VRMeetingJoinRoomManager>.Instance.JoinFileRoom(Option("--room"), Option("--password"), (result, message) =>
+            {
+                if (result == VRMeeting.JoinRoomResultType.Success)
+                    CommonComponent.NetworkManager.instance.JoinRoom(VRMeeting.VRMeetingDataManager.instance.SessionData.CurrentFileRoomData.token, profile.Id, profile.Name);
+            });
         }
         // Every event the program raises is printed, as the parts outside this one would receive it.
         foreach (var eventType in typeof(CommonComponent.EventBus).Assembly.GetTypes().Where(t => t.Name.EndsWith("Event") && t.IsClass && !t.IsAbstract))
@@ -80,7 +85,7 @@ static class Program
             case "call":
                 var (target, type) = Target(args[0]);
                 var owners = target is GameObject go ? go.GetComponents<Component>().Prepend<object>(go) : new[] { target };
-                var (method, owner) = owners.SelectMany(o => o.GetType().GetMethods(Members).Select(m => (m, o))).FirstOrDefault(c => c.m.Name == args[1]
+                var (method, owner) = owners.SelectMany(o => (o?.GetType() ?? type).GetMethods(Members).Select(m => (m, o))).FirstOrDefault(c => c.m.Name == args[1]
                     && c.m.GetParameters().Count(p => !typeof(Delegate).IsAssignableFrom(p.ParameterType)) == args.Length - 2);
                 if (method == null) throw new ArgumentException($"{args[0]} has no method {args[1]} taking {args.Length - 2} values");
                 var values = args.Skip(2).GetEnumerator();
@@ -115,13 +120,14 @@ static class Program
     }
 
     /// <summary>An object by name or path (inactive ones too), "object/Component" for one of its components, or a
-    /// type with a static Instance (e.g. LanguageManager).</summary>
+    /// type: its static Instance (e.g. LanguageManager) or its static members (e.g. PDSSettingsUtils).</summary>
     static (object, Type) Target(string path)
     {
         var found = Find(path);
         if (found != null) return (found, typeof(GameObject));
-        var single = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes()).FirstOrDefault(t => t.Name == path)?.GetProperty("Instance", BindingFlags.Static | BindingFlags.Public);
-        if (single != null) return (single.GetValue(null), single.PropertyType);
+        var type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes()).FirstOrDefault(t => t.Name == path);
+        var single = type?.GetProperty("Instance", BindingFlags.Static | BindingFlags.Public);
+        if (type != null) return (single?.GetValue(null), single?.PropertyType ?? type);
         int slash = path.LastIndexOf('/');
         var owner = slash > 0 ? Find(path.Substring(0, slash)) : null;
         var component = owner?.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == path.Substring(slash + 1));

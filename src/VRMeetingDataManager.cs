@@ -11,7 +11,7 @@ namespace VRMeeting
     {
         public static VRMeetingDataManager instance;
 
-        public UsersData UsersData { get; private set; } = new UsersData();
+        public UsersDataHandler UsersData { get; private set; } = new UsersDataHandler();
         public SessionData SessionData { get; private set; } = new SessionData();
 
         private void Awake()

@@ -19,6 +19,11 @@ namespace VRMeeting
     /// </summary>
     public class VRMeetingJoinRoomManager : CommonComponent.ManagerComponent<VRMeetingJoinRoomManager>
     {
+        /// <summary>
+        /// The custom scene of personal offices.
+        /// </summary>
+        public string PersonalOfficeCustomScene = "PersonalOffice";
+
         [Serializable]
         private class JoinFileRoomInputData
         {

@@ -11,6 +11,8 @@ using VRMeeting.Events.FriendGraph;
 using VRMeeting.Events.Multiplayer;
 using VRMeeting.Events.UI;
 using VRMeeting.Events.VoiceChat;
+using VRMeeting.Menu;
+using UnityEngine;
 using VRMeeting.Users;
 
 namespace VRMeeting.Multiplayer
@@ -33,6 +35,7 @@ namespace VRMeeting.Multiplayer
         Alive,
         Ack,
         LightAnimChange,
+        Play3DModel,
     }
 
     public partial class VRMeetingMultiplayerManager : MultiplayerManager
@@ -68,6 +71,7 @@ namespace VRMeeting.Multiplayer
                 [(int)VRMeetingMultiplayerMessageType.WebViewCursorType] = OnReceiveWebViewCursorTypeMessage,
                 [(int)VRMeetingMultiplayerMessageType.Alive] = OnReceiveAliveMessage,
                 [(int)VRMeetingMultiplayerMessageType.Ack] = OnReceiveAckMessage,
+                [(int)VRMeetingMultiplayerMessageType.Play3DModel] = OnReceivePlay3DModelMessage,
             };
 
             otherPlayerPropertyHandlers = new Dictionary<string, Action<PlayerInfo, string>>
@@ -167,6 +171,58 @@ namespace VRMeeting.Multiplayer
                 ["IsGuest"] = me.IsGuest.ToString(),
                 ["IsExternalGuest"] = me.IsExternalGuest.ToString(),
             });
+        }
+
+        [Serializable]
+        private class Current3DModelStateInputData
+        {
+            public string roomToken;
+        }
+
+        [Serializable]
+        private class Current3DModelState
+        {
+            public List<ModelMetadata> models;
+        }
+
+        /// <summary>
+        /// Fetches the room's shared 3D models from the backend: the models gone from the room are closed
+        /// (VRMeetingMultiplayerUpdateClosed3DModelEvent) and the ones listed are played (VRMeetingMultiplayerPlay3DModelEvent).
+        /// </summary>
+        public void GetCurrent3DModelState(string callerTag, Action<List<ModelMetadata>> callback)
+        {
+            Debug.Log("[VRMeetingMultiplayerManager][GetCurrent3DModelState] caller: " + callerTag);
+            Current3DModelStateInputData input = new Current3DModelStateInputData();
+            input.roomToken = VRMeetingDataManager.instance.SessionData.CurrentFileRoomData?.token;
+            new VrMeetingWebServiceHelper().PostRequest("/api/room/models", input,
+                (string inStr) =>
+                {
+                    List<ModelMetadata> models = JsonUtility.FromJson<Current3DModelState>(inStr).models;
+                    EventBus.TriggerEvent(new VRMeetingMultiplayerUpdateClosed3DModelEvent(models.ConvertAll(m => new Session.UpdateContentRoomDataCoOwnerIds { id = m.modelId })));
+                    EventBus.TriggerEvent(new VRMeetingMultiplayerPlay3DModelEvent(models));
+                    callback?.Invoke(models);
+                },
+                (string inErr) => Debug.LogError("[VRMeetingMultiplayerManager][GetCurrent3DModelState] " + callerTag + " failed: " + inErr));
+        }
+
+        /// <summary>
+        /// Tells the targets to fetch the room's 3D model state again.
+        /// </summary>
+        public void SendPlay3DModelMessage(NetworkTargets targets)
+        {
+            VRMeetingMultiplayerPlay3DModelMessage message = new VRMeetingMultiplayerPlay3DModelMessage(VRMeetingDataManager.instance.UsersData.Me.Profile.Id, GetSendMessageSerialNum());
+            Debug.Log("[VRMeetingMultiplayerManager][SendPlay3DModelMessage] Sender: " + message.senderPlayerId + ", serialNum: " + message.serialNum);
+            SendMessage(new MessageInfo(targets, (int)VRMeetingMultiplayerMessageType.Play3DModel, SerializationHelper<VRMeetingMultiplayerPlay3DModelMessage>.SerializeToBytes(message)));
+        }
+
+        private void OnReceivePlay3DModelMessage(MessageInfo messageInfo)
+        {
+            VRMeetingMultiplayerPlay3DModelMessage message = SerializationHelper<VRMeetingMultiplayerPlay3DModelMessage>.DeserializeFromBytes(messageInfo.data);
+            if (message == null)
+            {
+                return;
+            }
+            GetCurrent3DModelState("[OnReceivePlay3DModelMessage]", null);
         }
 
         private void OnRemotePlayerJoined(PlayerInfo inPlayer)

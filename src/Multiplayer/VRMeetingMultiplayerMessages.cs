@@ -294,4 +294,16 @@ namespace VRMeeting.Multiplayer
             animatorValue = inAnimatorValue;
         }
     }
+
+    [Serializable]
+    public class VRMeetingMultiplayerPlay3DModelMessage : VRMeetingMultiplayerMessage
+    {
+        public VRMeetingMultiplayerPlay3DModelMessage()
+        {
+        }
+
+        public VRMeetingMultiplayerPlay3DModelMessage(string inSenderPlayerId, int inSerialNum) : base(inSenderPlayerId, inSerialNum)
+        {
+        }
+    }
 }

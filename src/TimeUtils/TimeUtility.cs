@@ -12,6 +12,14 @@ namespace VRMeeting.TimeUtils
             return new DateTimeOffset(inDateTime).ToUnixTimeSeconds();
         }
 
+        /// <summary>
+        /// The UTC time of a timestamp.
+        /// </summary>
+        public static DateTime GetDateTimeFromTimeStamp(long inTimestamp)
+        {
+            return DateTimeOffset.FromUnixTimeSeconds(inTimestamp).UtcDateTime;
+        }
+
         public static long GetCurTimeStamp()
         {
             return DateTimeOffset.UtcNow.ToUnixTimeSeconds();

@@ -43,6 +43,9 @@ namespace StandInServers
                 ["/api/dynamic-session/user-validation"] = DynamicSpaceValidation,
                 ["/api/user/selected-org"] = SaveSelectedOrg,
                 ["/api/omc/user-buildings"] = UserBuildings,
+                ["/api/room/models"] = r => (200, new JObject { ["models"] = RoomModels((string)r["roomToken"]) }.ToString()),
+                ["/api/room/models/remove"] = RemoveRoomModel,
+                ["/api/room/models/publish-by-room-creator"] = PublishByRoomCreator,
                 ["/api/omc/space-info"] = r => Meeting((string)r["token"]) is JToken space
                     ? (200, new JObject { ["space"] = new JObject { ["is_owner"] = (string)space["owner"] == (string)r["_user"] } }.ToString()) : (404, $"No space {r["token"]}"),
             };
@@ -178,6 +181,30 @@ namespace StandInServers
             var buildings = Data["meetings"].Where(m => (string)m["orgMeetingType"] == "container" && IsOrgMember(m, user))
                 .Select(m => new JObject { ["building_id"] = m["roomToken"], ["is_owner"] = (string)m["owner"] == user });
             return (200, new JObject { ["buildings"] = new JArray(buildings) }.ToString());
+        }
+
+        JArray RoomModels(string token) => (JArray)(Data["roomModels"][token ?? ""] ??= new JArray());
+
+        /// <summary>Only the model's owner stops sharing it.</summary>
+        (int, object) RemoveRoomModel(JObject request)
+        {
+            var model = RoomModels((string)request["roomToken"]).FirstOrDefault(m => (long)m["modelId"] == (long)request["id"]);
+            if (model == null) return (404, $"No model {request["id"]} in the room");
+            if ((string)model["modelControlOwner"] != (string)request["_user"]) return (403, "Only the model's owner can stop sharing it");
+            model.Remove();
+            return (200, "\"ok\"");
+        }
+
+        /// <summary>The room's creator may mark any of its models; anyone else only their own.</summary>
+        (int, object) PublishByRoomCreator(JObject request)
+        {
+            var user = (string)request["_user"];
+            var room = Data["rooms"].FirstOrDefault(r => (string)r["token"] == (string)request["belongRoomToken"]);
+            var models = RoomModels((string)request["belongRoomToken"]).Where(m => request["ids"].Values<long>().Contains((long)m["modelId"])).ToList();
+            bool allowed = (string)request["byRoomCreator"] == "True" ? (string)room?["creator"] == user : models.All(m => (string)m["modelControlOwner"] == user);
+            if (!allowed) return (403, "Not allowed to change these models");
+            models.ForEach(m => m["isPublishedByRoomCreator"] = request["isPublishedByRoomCreator"]);
+            return (200, "\"ok\"");
         }
 
         public void Dispose()

@@ -19,7 +19,7 @@ namespace VRMeeting.Tests
 {
     public class BreakoutTests : EngineTest
     {
-        readonly UsersData users;
+        readonly UsersDataHandler users;
 
         public BreakoutTests()
         {

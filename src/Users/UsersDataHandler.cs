@@ -54,7 +54,7 @@ namespace VRMeeting.Users
     /// <summary>
     /// The local user (Me) and the other users online in the room, by player id.
     /// </summary>
-    public class UsersData
+    public class UsersDataHandler
     {
         private readonly Dictionary<string, User> onlineUsers = new Dictionary<string, User>();
 
