@@ -61,14 +61,8 @@ static class Program
     }
 
     /// <summary>The scene's root objects: every prefab in Resources/Scene, named as in a scene (no "(Clone)").</summary>
-    static void LoadScene()
-    {
-        foreach (var file in Directory.GetFiles(Path.Combine(Application.dataPath, "Resources", "Scene"), "*.json").OrderBy(f => f))
-        {
-            var root = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scene/" + Path.GetFileNameWithoutExtension(file)));
-            root.name = Path.GetFileNameWithoutExtension(file);
-        }
-    }
+    static void LoadScene() => EngineHost.LoadScene(Directory.GetFiles(Path.Combine(Application.dataPath, "Resources", "Scene"), "*.json")
+        .Select(file => Resources.Load<GameObject>("Scene/" + Path.GetFileNameWithoutExtension(file))));
 
     static void Run(string command, string[] args)
     {
@@ -107,6 +101,10 @@ static class Program
                     ?? throw new ArgumentException($"{eventType.Name} takes no {args.Length - 1} values");
                 var theEvent = constructor.Invoke(constructor.GetParameters().Select((p, i) => Parse(args[i + 1], p.ParameterType)).ToArray());
                 typeof(CommonComponent.EventBus).GetMethod("TriggerEvent").MakeGenericMethod(eventType).Invoke(null, new[] { theEvent });
+                break;
+            case "say":
+                if (!Microphone.IsRecording(null)) throw new InvalidOperationException("The microphone is not recording");
+                Microphone.Feed(StandInSpeech.Encode(string.Join(" ", args), 16000));
                 break;
             case "key":
                 EngineHost.PressKey(Enum.Parse<KeyCode>(args[0], true));
@@ -198,6 +196,7 @@ static class Program
             case null: return "null";
             case UnityEngine.Object o: return o ? o.name : "null";
             case string s: return s;
+            case byte[] bytes: return $"<{bytes.Length} bytes>";
             case IEnumerable items: return "[" + string.Join(", ", items.Cast<object>().Select(Format)) + "]";
         }
         if (value.GetType().Name.EndsWith("Event")) return FormatEvent(value);

@@ -23,6 +23,11 @@ namespace VRMeeting
         public static bool ForceBETAFeatureConfig = false;
 
         /// <summary>
+        /// Sends the services' requests to their stage servers instead.
+        /// </summary>
+        public static bool ForceStageServerLocationConfig = false;
+
+        /// <summary>
         /// The budget the user entered last, or "" when there is none.
         /// </summary>
         public static string LoadPolygonStreamingBudgetFromLocal()

@@ -13,6 +13,7 @@ namespace VRMeeting
 
         public UsersDataHandler UsersData { get; private set; } = new UsersDataHandler();
         public SessionData SessionData { get; private set; } = new SessionData();
+        public PersonalSavedData PersonalSavedData { get; private set; } = new PersonalSavedData();
 
         private void Awake()
         {

@@ -34,7 +34,28 @@ namespace VRMeeting
             public DynamicBoardPrefabs DynamicBoardCategory = new DynamicBoardPrefabs();
         }
 
+        [Serializable]
+        public class InMeetingMenuPrefabs
+        {
+            public GameObject npcAiChatUiPrefab;
+        }
+
+        [Serializable]
+        public class InMeetingIndicatorPrefabs
+        {
+            public GameObject aiNpcNameCardPrefab;
+        }
+
+        [Serializable]
+        public class InMeetingPrefabs
+        {
+            public InMeetingMenuPrefabs MenuPrefabsCategory = new InMeetingMenuPrefabs();
+            public InMeetingIndicatorPrefabs IndicatorPrefabsCategory = new InMeetingIndicatorPrefabs();
+        }
+
         public static VRMeetingPrefabManager instance;
+
+        public InMeetingPrefabs InMeetingPrefab = new InMeetingPrefabs();
 
         public InitPrefabs InitPrefab = new InitPrefabs();
         public LobbyPrefabs LobbyPrefab = new LobbyPrefabs();

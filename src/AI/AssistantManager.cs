@@ -204,6 +204,7 @@ namespace VRMeeting.AI
         {
             if (isChangeSolution) return;
 
+            TriggerConversation();
             TriggerConversationByNpcVsUserDistance();
         }
 

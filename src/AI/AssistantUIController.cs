@@ -1170,6 +1170,7 @@ namespace VRMeeting.AI
             // The request URL is base + npcId + "/basic". For example, npcId "abc" against the
             // production base produces ".../npc/abc/basic". npcId comes from the current NPC
             // setting, and it is only non-empty when this coroutine is started.
+            npcIdToAvatarIdUrl_1 = VrMeetingWebServiceHelper.ToServerUrl(npcIdToAvatarIdUrl_1);
             var tempReqUrl = $"{npcIdToAvatarIdUrl_1}{npcId}{npcIdToAvatarIdUrl_2}";
 
             using (UnityWebRequest webRequest = UnityWebRequest.Get(tempReqUrl))

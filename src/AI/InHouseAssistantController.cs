@@ -636,6 +636,29 @@ namespace VRMeeting.AI
                 apiUrl = "https://assistant-stage.example/api/ai-npc/v1/chat/completions";
                 apiStreamUrl = "https://assistant-stage.example/api/ai-npc/v3/chat/completions/stream";
             }
+            apiUrl = VrMeetingWebServiceHelper.ToServerUrl(apiUrl);
+            apiStreamUrl = VrMeetingWebServiceHelper.ToServerUrl(apiStreamUrl);
+        }
+
+        private void OnEnable()
+        {
+            CommonComponent.EventBus.StartListeningEvent<VRMeeting.Events.VoiceChat.VoiceChatLocalPlayerStoppedSpeakingEvent>(OnLocalPlayerStoppedSpeaking);
+        }
+
+        private void OnDisable()
+        {
+            CommonComponent.EventBus.StopListeningEvent<VRMeeting.Events.VoiceChat.VoiceChatLocalPlayerStoppedSpeakingEvent>(OnLocalPlayerStoppedSpeaking);
+        }
+
+        /// <summary>
+        /// When the user stops speaking, the audio gathered for the question is sent.
+        /// </summary>
+        private void OnLocalPlayerStoppedSpeaking(VRMeeting.Events.VoiceChat.VoiceChatLocalPlayerStoppedSpeakingEvent inEvent)
+        {
+            audioDataCount = inEvent.packetCount;
+            CoroutineInfo coUtineInfo = new CoroutineInfo(coroutineId, StartCoroutine(ProcessMessage(coroutineId)));
+            listCoroutine.Add(coUtineInfo);
+            coroutineId++;
         }
 
         private void Start()

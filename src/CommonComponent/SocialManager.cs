@@ -15,6 +15,14 @@ namespace CommonComponent
             instance = this;
         }
 
+        /// <summary>
+        /// The signed-in account's token for the services.
+        /// </summary>
+        public string GetAccessToken()
+        {
+            return VRMeetingDataManager.instance.UsersData.Me.Profile.Id ?? "";
+        }
+
         public bool IsSignInAccount(string inAccountId)
         {
             return !string.IsNullOrEmpty(inAccountId) && inAccountId == VRMeetingDataManager.instance.UsersData.Me.Profile.Id;

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace CommonComponent
@@ -6,6 +7,35 @@ namespace CommonComponent
     {
         LEFT,
         RIGHT,
+    }
+
+    public enum ButtonId
+    {
+        APPLICATION_MENU,
+    }
+
+    /// <summary>
+    /// The controllers' buttons; a press released now is seen in the next frame.
+    /// </summary>
+    public class VRControllerInput : MonoBehaviour
+    {
+        private readonly HashSet<(ButtonId, Hand)> releasedButtons = new HashSet<(ButtonId, Hand)>();
+        private int releasedFrame = -1;
+
+        public void PressUp(ButtonId inButton, Hand inHand)
+        {
+            if (releasedFrame != Time.frameCount + 1)
+            {
+                releasedButtons.Clear();
+                releasedFrame = Time.frameCount + 1;
+            }
+            releasedButtons.Add((inButton, inHand));
+        }
+
+        public bool GetPressUp(ButtonId inButton, Hand inHand)
+        {
+            return releasedFrame == Time.frameCount && releasedButtons.Contains((inButton, inHand));
+        }
     }
 
     /// <summary>
@@ -26,6 +56,7 @@ namespace CommonComponent
 
         public bool IsNonVRMode = true;
         public VRHmdManager HmdManager;
+        public VRControllerInput Input;
 
         private void Awake()
         {

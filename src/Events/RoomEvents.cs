@@ -104,6 +104,19 @@ namespace VRMeeting.Events.BRB
 
 namespace VRMeeting.Events.VoiceChat
 {
+    /// <summary>
+    /// The local player stopped speaking; the count is how many voice packets the speech took.
+    /// </summary>
+    public class VoiceChatLocalPlayerStoppedSpeakingEvent
+    {
+        public readonly int packetCount;
+
+        public VoiceChatLocalPlayerStoppedSpeakingEvent(int inPacketCount)
+        {
+            packetCount = inPacketCount;
+        }
+    }
+
     public class VoiceChatLocalPlayerMuteStateChangedEvent
     {
         public readonly bool isMute;
@@ -149,6 +162,19 @@ namespace VRMeeting.Events.UI
     /// </summary>
     public class ClickEvent
     {
+    }
+
+    public class FileOpUiEvents
+    {
+        /// <summary>
+        /// A file to download: where it lands, its name and the folder (owner) it belongs under.
+        /// </summary>
+        public class DownloadFileBtnClickEvent
+        {
+            public string landingPath;
+            public string filename;
+            public string underFolder;
+        }
     }
 }
 

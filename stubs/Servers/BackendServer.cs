@@ -1,5 +1,6 @@
-// Stand-in for the meeting backend (not its code): a small HTTP server on 127.0.0.1, in memory, whose answers are
-// computed from the request and the seed data in backend-seed.json beside it.
+// Stand-in for the meeting backend and the services the program talks to (not their code): a small HTTP server on
+// 127.0.0.1, in memory, whose answers are computed from the request and the seed data in backend-seed.json beside it.
+// A path ending in "/" serves every path below it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,7 +13,7 @@ using Newtonsoft.Json.Linq;
 
 namespace StandInServers
 {
-    public class BackendServer : IDisposable
+    public partial class BackendServer : IDisposable
     {
         readonly HttpListener listener = new HttpListener();
         readonly Dictionary<string, Func<JObject, (int status, object body)>> routes;
@@ -49,6 +50,7 @@ namespace StandInServers
                 ["/api/omc/space-info"] = r => Meeting((string)r["token"]) is JToken space
                     ? (200, new JObject { ["space"] = new JObject { ["is_owner"] = (string)space["owner"] == (string)r["_user"] } }.ToString()) : (404, $"No space {r["token"]}"),
             };
+            AddAiRoutes();
             var port = FreePort();
             Url = $"http://127.0.0.1:{port}";
             listener.Prefixes.Add(Url + "/");
@@ -79,15 +81,18 @@ namespace StandInServers
                     var request = string.IsNullOrWhiteSpace(text) ? new JObject() : JObject.Parse(text);
                     foreach (string key in context.Request.QueryString) request[key] = context.Request.QueryString[key];
                     request["_user"] = context.Request.Headers["AuthKey"];
-                    lock (Data)
-                        answer = routes.TryGetValue(context.Request.Url.AbsolutePath, out var route) ? route(request) : (404, "No such endpoint");
+                    var path = context.Request.Url.AbsolutePath;
+                    request["_path"] = path;
+                    var route = routes.TryGetValue(path, out var exact) ? exact
+                        : routes.Where(r => r.Key.EndsWith("/") && path.StartsWith(r.Key)).Select(r => r.Value).FirstOrDefault();
+                    lock (Data) answer = route != null ? route(request) : (404, "No such endpoint");
                 }
                 catch (Exception e) { answer = (400, e.Message); }
                 var bytes = answer.body as byte[] ?? Encoding.UTF8.GetBytes((string)answer.body);
                 try
                 {
                     context.Response.StatusCode = answer.status;
-                    context.Response.ContentType = answer.body is byte[] ? "image/png" : "application/json";
+                    context.Response.ContentType = answer.body is byte[] ? "application/octet-stream" : "application/json";
                     await context.Response.OutputStream.WriteAsync(bytes);
                     context.Response.Close();
                 }

@@ -32,18 +32,18 @@ namespace UnityEngine
                 pendingWork.RemoveAll(finished.Contains);
             }
             finished.ForEach(o => o.Complete());
-            var behaviours = Scene.objects.ToList().SelectMany(go => go.components.OfType<MonoBehaviour>()).ToList();
+            var behaviours = SceneObjects.objects.ToList().SelectMany(go => go.components.OfType<MonoBehaviour>()).ToList();
             foreach (var b in behaviours.Where(b => !b.started && b.isActiveAndEnabled && !b.destroyed))
             {
                 b.started = true;
-                Scene.Send(b, "Start");
+                SceneObjects.Send(b, "Start");
             }
-            foreach (var b in behaviours.Where(b => b.started && b.isActiveAndEnabled && !b.destroyed)) Scene.Send(b, "Update");
+            foreach (var b in behaviours.Where(b => b.started && b.isActiveAndEnabled && !b.destroyed)) SceneObjects.Send(b, "Update");
             foreach (var b in behaviours.Where(b => !b.destroyed))
                 foreach (var coroutine in b.coroutines.ToList())
                     if (coroutine.Ready()) coroutine.Advance();
-            foreach (var b in behaviours.Where(b => b.started && b.isActiveAndEnabled && !b.destroyed)) Scene.Send(b, "LateUpdate");
-            Scene.DestroyDue();
+            foreach (var b in behaviours.Where(b => b.started && b.isActiveAndEnabled && !b.destroyed)) SceneObjects.Send(b, "LateUpdate");
+            SceneObjects.DestroyDue();
             Input.EndFrame();
         }
 
@@ -61,18 +61,32 @@ namespace UnityEngine
 
         public static void PressKey(KeyCode key) => Input.Press(key);
 
+        /// <summary>Instantiates a scene's root objects, named as the prefabs: every Awake runs before any OnEnable, as a
+        /// script execution order that runs the managers' setup first would have it.</summary>
+        public static List<GameObject> LoadScene(IEnumerable<GameObject> rootPrefabs)
+        {
+            var roots = rootPrefabs.Select(prefab =>
+            {
+                var root = (GameObject)SceneObjects.Clone(prefab, null, null, null, false);
+                root.name = prefab.name;
+                return root;
+            }).ToList();
+            roots.ForEach(root => SceneObjects.UpdateActivation(root));
+            return roots;
+        }
+
         /// <summary>The app goes to the background (true) or comes back (false): OnApplicationPause to every behaviour.</summary>
         public static void Pause(bool paused)
         {
-            foreach (var b in Scene.objects.ToList().SelectMany(go => go.components.OfType<MonoBehaviour>()).Where(b => b.isActiveAndEnabled))
-                Scene.Send(b, "OnApplicationPause", paused);
+            foreach (var b in SceneObjects.objects.ToList().SelectMany(go => go.components.OfType<MonoBehaviour>()).Where(b => b.isActiveAndEnabled))
+                SceneObjects.Send(b, "OnApplicationPause", paused);
         }
 
         /// <summary>Destroys every scene object, as leaving a play session does.</summary>
         public static void Reset()
         {
-            foreach (var go in Scene.objects.Where(o => o.transform.parent == null).ToList()) Scene.DestroyNow(go);
-            Scene.pendingDestroys.Clear();
+            foreach (var go in SceneObjects.objects.Where(o => o.transform.parent == null).ToList()) SceneObjects.DestroyNow(go);
+            SceneObjects.pendingDestroys.Clear();
         }
     }
 

@@ -30,26 +30,26 @@ namespace UnityEngine
         public override int GetHashCode() => instanceId;
         public override string ToString() => $"{name} ({GetType().Name})";
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Scene.Clone(original, null, null, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Scene.Clone(original, parent, null, null);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Scene.Clone(original, parent, null, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Scene.Clone(original, null, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Scene.Clone(original, parent, position, rotation);
-        public static Object Instantiate(Object original) => Scene.Clone(original, null, null, null);
+        public static T Instantiate<T>(T original) where T : Object => (T)SceneObjects.Clone(original, null, null, null);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)SceneObjects.Clone(original, parent, null, null);
+        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)SceneObjects.Clone(original, parent, null, null);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)SceneObjects.Clone(original, null, position, rotation);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)SceneObjects.Clone(original, parent, position, rotation);
+        public static Object Instantiate(Object original) => SceneObjects.Clone(original, null, null, null);
 
         public static void Destroy(Object obj) => Destroy(obj, 0f);
         public static void Destroy(Object obj, float t)
         {
-            if (obj) Scene.pendingDestroys.Add((obj, Time.time + t));
+            if (obj) SceneObjects.pendingDestroys.Add((obj, Time.time + t));
         }
-        public static void DestroyImmediate(Object obj) => Scene.DestroyNow(obj);
+        public static void DestroyImmediate(Object obj) => SceneObjects.DestroyNow(obj);
         public static void DontDestroyOnLoad(Object target) { }
 
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
         public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
         public static Object[] FindObjectsOfType(Type type) =>
-            Scene.objects.Where(go => go.activeInHierarchy).SelectMany(go => go.components.Cast<Object>().Prepend(go))
+            SceneObjects.objects.Where(go => go.activeInHierarchy).SelectMany(go => go.components.Cast<Object>().Prepend(go))
                 .Where(type.IsInstanceOfType).ToArray();
     }
 
@@ -70,7 +70,7 @@ namespace UnityEngine
             this.name = name;
             isAsset = asAsset;
             components.Add(new RectTransform { gameObjectRef = this });
-            if (!asAsset) Scene.objects.Add(this);
+            if (!asAsset) SceneObjects.objects.Add(this);
         }
 
         public Transform transform => (Transform)components[0];
@@ -84,7 +84,7 @@ namespace UnityEngine
         {
             if (active == value) return;
             active = value;
-            Scene.UpdateActivation(this);
+            SceneObjects.UpdateActivation(this);
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
@@ -93,7 +93,7 @@ namespace UnityEngine
             var component = (Component)Activator.CreateInstance(type, true);
             component.gameObjectRef = this;
             components.Add(component);
-            Scene.UpdateActivation(this);
+            SceneObjects.UpdateActivation(this);
             return component;
         }
 
@@ -102,7 +102,7 @@ namespace UnityEngine
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
-            Scene.Hierarchy(this).Where(go => includeInactive || go.activeInHierarchy || go.isAsset).SelectMany(go => go.GetComponents<T>()).ToArray();
+            SceneObjects.Hierarchy(this).Where(go => includeInactive || go.activeInHierarchy || go.isAsset).SelectMany(go => go.GetComponents<T>()).ToArray();
         public T GetComponentInParent<T>()
         {
             for (var t = transform; t != null; t = t.parent)
@@ -117,7 +117,7 @@ namespace UnityEngine
             if (name.Contains('/'))
             {
                 var parts = name.Trim('/').Split('/');
-                foreach (var root in Scene.objects.Where(go => go.transform.parent == null && go.name == parts[0]).ToList())
+                foreach (var root in SceneObjects.objects.Where(go => go.transform.parent == null && go.name == parts[0]).ToList())
                 {
                     var t = root.transform;
                     for (int i = 1; i < parts.Length && t != null; i++) t = t.Find(parts[i]);
@@ -125,7 +125,7 @@ namespace UnityEngine
                 }
                 return null;
             }
-            return Scene.objects.FirstOrDefault(go => go.name == name && go.activeInHierarchy);
+            return SceneObjects.objects.FirstOrDefault(go => go.name == name && go.activeInHierarchy);
         }
     }
 
@@ -150,7 +150,7 @@ namespace UnityEngine
         public bool enabled
         {
             get => enabledValue;
-            set { if (enabledValue == value) return; enabledValue = value; Scene.UpdateActivation(gameObject); }
+            set { if (enabledValue == value) return; enabledValue = value; SceneObjects.UpdateActivation(gameObject); }
         }
         public bool isActiveAndEnabled => enabledValue && gameObject.activeInHierarchy;
     }
@@ -197,7 +197,7 @@ namespace UnityEngine
     public sealed class RequireComponent : Attribute { public RequireComponent(Type type) { } }
 
     /// <summary>The scene's objects and the engine's rules for them.</summary>
-    internal static class Scene
+    internal static class SceneObjects
     {
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<(Object obj, float at)> pendingDestroys = new List<(Object, float)>();
@@ -233,8 +233,9 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Sends Awake/OnEnable or OnDisable to the behaviours whose active state changed.</summary>
-        internal static void UpdateActivation(GameObject root)
+        /// <summary>Sends Awake/OnEnable or OnDisable to the behaviours whose active state changed (only Awake when
+        /// enable is false).</summary>
+        internal static void UpdateActivation(GameObject root, bool enable = true)
         {
             if (root.isAsset) return;
             foreach (var go in Hierarchy(root).ToList())
@@ -248,13 +249,14 @@ namespace UnityEngine
                         behaviour.awoken = true;
                         Send(behaviour, "Awake");
                     }
-                    bool enable = active && behaviour.enabled && !behaviour.destroyed;
-                    if (enable && !behaviour.onEnabled)
+                    if (!enable) continue;
+                    bool enabling = active && behaviour.enabled && !behaviour.destroyed;
+                    if (enabling && !behaviour.onEnabled)
                     {
                         behaviour.onEnabled = true;
                         Send(behaviour, "OnEnable");
                     }
-                    else if (!enable && behaviour.onEnabled)
+                    else if (!enabling && behaviour.onEnabled)
                     {
                         behaviour.onEnabled = false;
                         behaviour.StopAllCoroutines();
@@ -308,7 +310,7 @@ namespace UnityEngine
         }
 
         /// <summary>Instantiate: copies a GameObject hierarchy (or the one holding a component) with its components.</summary>
-        internal static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation)
+        internal static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation, bool activate = true)
         {
             var sourceRoot = original as GameObject ?? (original as Component)?.gameObject;
             if (sourceRoot == null) return CloneAsset(original);
@@ -347,7 +349,7 @@ namespace UnityEngine
                 copy.isAsset = false;
                 objects.Add(copy);
             }
-            UpdateActivation(root);
+            UpdateActivation(root, activate);
             return (Object)map[original];
         }
 

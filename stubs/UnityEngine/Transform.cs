@@ -47,7 +47,7 @@ namespace UnityEngine
                 var parentScale = p == null ? Vector3.one : p.lossyScale;
                 localScale = new Vector3(scale.x / parentScale.x, scale.y / parentScale.y, scale.z / parentScale.z);
             }
-            Scene.UpdateActivation(gameObject);
+            SceneObjects.UpdateActivation(gameObject);
         }
         internal void SetParentInternal(Transform p)
         {

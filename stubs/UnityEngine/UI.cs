@@ -42,6 +42,10 @@ namespace UnityEngine.UI
         public Color color { get; set; } = Color.white;
         public RectTransform rectTransform => (RectTransform)transform;
     }
+    public class RawImage : Graphic
+    {
+        public Texture texture { get; set; }
+    }
     public class Image : Graphic
     {
         public Sprite sprite { get; set; }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using StandInServers;
 using UnityEngine;
 using Xunit;
@@ -24,7 +25,8 @@ namespace VRMeeting.Tests
             EngineHost.Reset();
         }
 
-        /// <summary>A root object of the scene, as the example's scene loading makes it.</summary>
-        protected static GameObject Load(string scenePrefab) => UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scene/" + scenePrefab));
+        /// <summary>Root objects of the scene, as the example's scene loading makes them.</summary>
+        protected static GameObject Load(params string[] scenePrefabs) =>
+            EngineHost.LoadScene(scenePrefabs.Select(name => Resources.Load<GameObject>("Scene/" + name))).First();
     }
 }

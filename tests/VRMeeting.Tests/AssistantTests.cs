@@ -1,0 +1,254 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CommonComponent;
+using StandInServers;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using VRMeeting.AI;
+using VRMeeting.Assistant;
+using VRMeeting.Events.Assistant;
+using VRMeeting.UI.Event;
+using VRMeeting.UI.NPC;
+using VRMeeting.Viverse.Events;
+using Xunit;
+
+namespace VRMeeting.Tests
+{
+    public class AssistantTests : EngineTest, IDisposable
+    {
+        readonly List<object> events = new List<object>();
+        static readonly Type[] listened = { typeof(SetAiNpcUiStatusEvent), typeof(CreateUserChatTextEvent), typeof(CreateAiNpcChatTextEvent),
+            typeof(ErrorResponseEvent), typeof(ViverseUseSuperAppPortalTransitToOtherRoomEvent), typeof(StopAssistantConversationEvent) };
+
+        public AssistantTests()
+        {
+            Load("VRMeetingDataManager", "VRSystem", "VRMeetingPrefabManager", "VRMeetingAppLifeCycleManager", "AssistantManager", "VRMeetingAvatarCreatorManager",
+                "VRMeetingDownloadImgManager", "VRMeetingFrontMenuManager", "VoiceChatManager", "SpeechToTextClient", "ViverseSuperAppPortalManager",
+                "VRMeeting2DMenuManager", "MultiLanguageKeyboardManager", "SocialManager", "VRMeetingJoinRoomManager");
+            VRMeetingDataManager.instance.UsersData.Me.Profile.Id = "user-alice";
+            PlayerPrefs.DeleteAll();
+            foreach (var type in listened) Listen(type, true);
+        }
+
+        void Listen(Type type, bool start) => typeof(EventBus).GetMethod(start ? "StartListeningEvent" : "StopListeningEvent").MakeGenericMethod(type)
+            .Invoke(null, new object[] { Delegate.CreateDelegate(typeof(Action<>).MakeGenericType(type), events, typeof(List<object>).GetMethod("Add")) });
+
+        public void Dispose()
+        {
+            foreach (var type in listened) Listen(type, false);
+        }
+
+        static AssistantManager Manager => AssistantManager.instance;
+        static Transform Head => VRSystem.instance.HmdManager.CameraHeadObj.transform;
+        static NpcAiChatFullUiController Panel => UnityEngine.Object.FindObjectOfType<NpcAiChatFullUiController>();
+        List<AiSolutionStatus> Statuses => events.OfType<SetAiNpcUiStatusEvent>().Select(e => e.status).ToList();
+
+        /// <summary>The scene of a room whose guide is the given NPC, with the user standing away from it.</summary>
+        void LoadGallery(string npcId = "npc-gallery-guide")
+        {
+            var settings = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Assistant/GalleryNpcSettings"));
+            settings.GetComponent<AssistantNpcSettings>().NpcId = npcId;
+            Head.position = new Vector3(0, 1.6f, -5);
+            SceneManager.LoadScene("Gallery");
+            EngineHost.Run(0.5f);
+        }
+
+        void WalkUpAndListen()
+        {
+            Head.position = new Vector3(0, 1.6f, 1);
+            EngineHost.Run(0.6f);
+            Panel.OnStartListeningButtonClick();
+            EngineHost.Run(0.2f);
+        }
+
+        [Fact]
+        public void SceneLoadBuildsTheGuideFromItsProfile()
+        {
+            LoadGallery();
+            var avatar = UnityEngine.Object.FindObjectOfType<VRAvatar.AvatarCreator.AvatarBase>();
+            Assert.Equal(new Vector3(0, 0, 3), avatar.transform.position);
+            Assert.Equal("Ava", avatar.GetComponentInChildren<NpcAiNameCardController>().transform.Find("Name").GetComponent<TextMeshProUGUI>().text);
+            Assert.Equal((2, 3), (Manager.AssistantUIController.RoleAvatarHeadIconTexture.width, Manager.AssistantUIController.RoleAvatarHeadIconTexture.height));
+            Assert.Equal((DeviceModeType.VIEWERMODE, (int)AssistantType.InHouse), (Manager.GetDeviceModeType, PlayerPrefs.GetInt("GuideAssistantType", -1)));
+            Assert.IsType<InHouseAssistantController>(Manager.GetCurrentAssistantController());
+        }
+
+        [Fact]
+        public void AGuideWithoutModelIsThePod()
+        {
+            LoadGallery("npc-lobby-host");
+            EngineHost.Run(0.2f);
+            Assert.Null(UnityEngine.Object.FindObjectOfType<VRAvatar.AvatarCreator.AvatarBase>());
+            Assert.Equal(new Vector3(0, 0, 3), Manager.AssistantUIController.GetGuideNpcAvatarPos());
+        }
+
+        [Fact]
+        public void WalkingUpOpensTheSimplePanelAndWalkingAwayClosesIt()
+        {
+            LoadGallery();
+            Assert.Null(Panel);
+            Head.position = new Vector3(0, 1.6f, 0.5f);
+            EngineHost.Run(0.6f);
+            Assert.True(Panel.transform.Find("Simple").gameObject.activeSelf);
+            Assert.Equal(2.46f, Panel.transform.position.y, 2);
+
+            Head.position = new Vector3(0, 1.6f, -3);
+            EngineHost.Run(0.6f);
+            Assert.Null(Panel);
+        }
+
+        [Fact]
+        public void ASpokenQuestionIsAnsweredAndPlayed()
+        {
+            LoadGallery();
+            WalkUpAndListen();
+            Microphone.Feed(StandInSpeech.Encode("Where is the lab", 16000));
+            EngineHost.Run(1.5f);
+
+            Assert.Equal("Where is the lab", events.OfType<CreateUserChatTextEvent>().Single().text);
+            var bubbles = Panel.GetComponentsInChildren<NpcAiChatBubbleController>(true).Select(b => b.transform.Find("Npc/Text").GetComponent<TextMeshProUGUI>().text).ToList();
+            Assert.Equal("Ava here. You asked: Where is the lab That is a good question.", bubbles.Last());
+            Assert.Equal(new[] { AiSolutionStatus.Listening, AiSolutionStatus.Processing, AiSolutionStatus.Responding },
+                Statuses.Distinct().Take(3));
+            Assert.True(UnityEngine.Object.FindObjectOfType<VRAvatar.AvatarCreator.AvatarBase>().GetComponent<AudioSource>().isPlaying);
+            EngineHost.Run(4f);
+            Assert.Equal(AiSolutionStatus.AudioPlayingFinished, Statuses.Last());
+        }
+
+        [Fact]
+        public void TypedTextIsSentButNotEmptyText()
+        {
+            LoadGallery();
+            WalkUpAndListen();
+            Panel.OnUserInputTextEndEdit("");
+            Manager.SendTextToCurrentAiSolution("Hello there");
+            EngineHost.Run(0.5f);
+            Assert.Equal(new[] { "Hello there" }, events.OfType<CreateUserChatTextEvent>().Select(e => e.text));
+        }
+
+        [Fact]
+        public void AServerErrorIsReported()
+        {
+            LoadGallery("npc-unknown");
+            Manager.SendTextToCurrentAiSolution("Anyone there?");
+            EngineHost.Run(0.5f);
+            Assert.Single(events.OfType<ErrorResponseEvent>());
+        }
+
+        [Fact]
+        public void TabCyclesTheSolutionsAndResumeStopsTheConversation()
+        {
+            LoadGallery();
+            WalkUpAndListen();
+            var names = new List<string>();
+            for (int i = 0; i < 4; i++)
+            {
+                EngineHost.PressKey(KeyCode.Tab);
+                EngineHost.Run(0.3f);
+                names.Add(Manager.GetCurrentAssistantController().GetType().Name);
+            }
+            Assert.Equal(new[] { "InworldAssistantController", "SolveRelAssistantController", "InHouseAssistantController", "InworldAssistantController" }, names);
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<InworldAssistantController>());
+            Assert.Equal((int)AssistantType.Inworld, PlayerPrefs.GetInt("GuideAssistantType"));
+
+            EventBus.TriggerEvent(new StartAssistantConversationEvent(false, Hand.RIGHT));
+            Assert.True(Manager.IsStartConversation);
+            EngineHost.Pause(false);
+            Assert.False(Manager.IsStartConversation);
+        }
+
+        [Fact]
+        public void ZTogglesTheGuideAwayFromTheNpc()
+        {
+            LoadGallery();
+            EngineHost.PressKey(KeyCode.Z);
+            EngineHost.Step();
+            Assert.True(Manager.IsGuideStart && Manager.IsStartConversation);
+            EngineHost.PressKey(KeyCode.Z);
+            EngineHost.Step();
+            Assert.False(Manager.IsGuideStart || Manager.IsStartConversation);
+        }
+
+        [Fact]
+        public void TransitOpensThePortalInFrontOfTheUser()
+        {
+            LoadGallery();
+            ManagerComponent<VRMeetingJoinRoomManager>.Instance.JoinFileRoom("2000001", "acme", null);
+            EngineHost.Run(0.1f);
+            Manager.TransitToRoom("Nowhere");
+            Manager.GotoNextGsRoom();
+            EngineHost.Run(0.1f);
+
+            var portal = GameObject.Find("ViverseSuperAppPortal(Clone)");
+            Assert.Equal(Head.position + new Vector3(0, 0, 2), portal.transform.position);
+            Assert.Equal("gs-room-usc", events.OfType<ViverseUseSuperAppPortalTransitToOtherRoomEvent>().Single().portalModel.RoomToken);
+        }
+
+        [Fact]
+        public void PerRoomNpcChoiceAndTheRest()
+        {
+            LoadGallery();
+            Assert.Equal(-1, Manager.LoadSavedSelectedNpcDataByRoomToken());
+            ManagerComponent<VRMeetingJoinRoomManager>.Instance.JoinFileRoom("2000001", "acme", null);
+            EngineHost.Run(0.1f);
+            Assert.Equal(-1, Manager.LoadSavedSelectedNpcDataByRoomToken());
+            Manager.SaveCurSelectedNpcDataByRoomToken(AssistantManager.NpcCharacterType.CartoonishMale);
+            Assert.Equal(3, Manager.LoadSavedSelectedNpcDataByRoomToken());
+
+            var generated = new List<string>();
+            Manager.GenerateNonHumanNpcCharacter(AssistantManager.NpcCharacterType.ViversePod, Vector3.one, Vector3.zero, go => generated.Add(go.name), () => generated.Add("failed"));
+            Manager.GenerateNonHumanNpcCharacter(AssistantManager.NpcCharacterType.DefaultMale, Vector3.one, Vector3.zero, go => generated.Add(go.name), () => generated.Add("failed"));
+            Assert.Equal(new[] { "ViversePod(Clone)", "failed" }, generated);
+
+            Manager.ShowQrCodeUi();
+            Assert.True(GameObject.Find("VRMeeting2DMenuManager").transform.Find("Canvas/OnlineRoomState/Mwc2025QrCode").gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void ChatPanelFollowsTheStatus()
+        {
+            LoadGallery();
+            WalkUpAndListen();
+            var view = Panel.transform;
+            bool Active(string path) => view.Find(path).gameObject.activeSelf;
+
+            EventBus.TriggerEvent(new SetAiNpcUiStatusEvent(AiSolutionStatus.Processing));
+            Assert.Equal((true, false, false), (Active("Full/Processing"), Active("Full/Listening"), Active("Full/StopButton")));
+            Assert.False(Manager.IsStartConversation);
+            EventBus.TriggerEvent(new SetAiNpcUiStatusEvent(AiSolutionStatus.AudioPlayingFinished));
+            Assert.True(Active("Full/StopButton") && Manager.IsStartConversation);
+
+            EventBus.TriggerEvent(new CreateAiNpcChatTextEvent("Hel"));
+            EventBus.TriggerEvent(new AppendLatestAiNpcChatTextEvent("lo"));
+            Assert.Equal(("Hello", "lo"), (Panel.GetComponentsInChildren<NpcAiChatBubbleController>(true).Last().transform.Find("Npc/Text").GetComponent<TextMeshProUGUI>().text,
+                view.Find("Simple/NpcText").GetComponent<TextMeshProUGUI>().text));
+
+            Panel.OnToFullModeBtnClick();
+            Assert.Equal(view.parent, UnityEngine.Object.FindObjectOfType<VRMeeting.NoneVR.UICanvas.ViewerContentWindowPanelController>().transform);
+        }
+
+        [Fact]
+        public void NameCardHighlightsWhileTheNpcTalks()
+        {
+            LoadGallery();
+            var card = UnityEngine.Object.FindObjectOfType<NpcAiNameCardController>().transform;
+            bool Highlighted() => card.Find("Bg").gameObject.activeSelf && !card.Find("WhiteBg").gameObject.activeSelf;
+            EventBus.TriggerEvent(new SetAiNpcUiStatusEvent(AiSolutionStatus.Responding));
+            Assert.False(Highlighted());
+            EventBus.TriggerEvent(new SetAiNpcUiStatusEvent(AiSolutionStatus.AudioPlayingFinished));
+            Assert.True(Highlighted());
+            EventBus.TriggerEvent(new StartAssistantConversationEvent(false, Hand.RIGHT));
+            EventBus.TriggerEvent(new SetAiNpcUiStatusEvent(AiSolutionStatus.Processing));
+            Assert.False(Highlighted());
+            EventBus.TriggerEvent(new SetAiNpcUiStatusEvent(AiSolutionStatus.Responding));
+            Assert.True(Highlighted());
+
+            Head.position = new Vector3(5, 1.6f, 3);
+            EngineHost.Step();
+            Assert.Equal(270f, card.eulerAngles.y, 1);
+        }
+    }
+}
