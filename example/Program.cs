@@ -79,10 +79,12 @@ static class Program
             case "call":
                 var (target, type) = Target(args[0]);
                 var owners = target is GameObject go ? go.GetComponents<Component>().Prepend<object>(go) : new[] { target };
+                // The last value takes the rest of the line (a text with spaces).
                 var (method, owner) = owners.SelectMany(o => (o?.GetType() ?? type).GetMethods(Members).Select(m => (m, o))).FirstOrDefault(c => c.m.Name == args[1]
-                    && c.m.GetParameters().Count(p => !typeof(Delegate).IsAssignableFrom(p.ParameterType)) == args.Length - 2);
+                    && c.m.GetParameters().Count(p => !typeof(Delegate).IsAssignableFrom(p.ParameterType)) is int n && (n == args.Length - 2 || n > 0 && n < args.Length - 2));
                 if (method == null) throw new ArgumentException($"{args[0]} has no method {args[1]} taking {args.Length - 2} values");
-                var values = args.Skip(2).GetEnumerator();
+                int valueCount = method.GetParameters().Count(p => !typeof(Delegate).IsAssignableFrom(p.ParameterType));
+                var values = args.Skip(2).Take(valueCount - 1).Append(string.Join(" ", args.Skip(1 + valueCount))).GetEnumerator();
                 var result = method.Invoke(method.IsStatic ? null : owner, method.GetParameters().Select(p =>
                     typeof(Delegate).IsAssignableFrom(p.ParameterType) ? Callback(p.ParameterType, p.Name) : Parse(values.MoveNext() ? (string)values.Current : null, p.ParameterType)).ToArray());
                 if (method.ReturnType != typeof(void)) Console.WriteLine("= " + Format(result));

@@ -37,6 +37,7 @@ public class AIChatPanelController : MonoBehaviour
         {
             apiUrl = "https://persona-stage.example/api/ai-npc/v1/chat/completions";
         }
+        apiUrl = VrMeetingWebServiceHelper.ToServerUrl(apiUrl);
         // When no assistant NPC setting exists, currentNpcId stays null and requests go out with a
         // null npcId.
         if(AssistantManager.instance.CurrentAssistantNpcSetting != null)

@@ -104,6 +104,24 @@ namespace VRMeeting.Events.HostControl
     }
 }
 
+namespace VRMeeting.Events.SyncMenu
+{
+    public class PDSClosePanelEvent
+    {
+        public enum PanelType
+        {
+            HostControlPanel,
+        }
+
+        public readonly PanelType panelType;
+
+        public PDSClosePanelEvent(PanelType inPanelType)
+        {
+            panelType = inPanelType;
+        }
+    }
+}
+
 namespace VRMeeting.Events.LocalMic
 {
     public class LocalMicMuteEvent

@@ -90,7 +90,8 @@ namespace VRMeeting
                 inOnFailed?.Invoke("The model data is empty");
                 return;
             }
-            inOnSucceed?.Invoke(CreateAvatar("NpcAvatar", inModelData.Length, inPosition, inRotation));
+            // A loaded VRM model's root is named "VRM".
+            inOnSucceed?.Invoke(CreateAvatar("VRM", inModelData.Length, inPosition, inRotation));
         }
 
         public void GenerateNpcAvatarByBuiltInFile(int inIndex, Vector3 inPosition, Vector3 inRotation, Action<AvatarBase> inOnSucceed, Action<string> inOnFailed)

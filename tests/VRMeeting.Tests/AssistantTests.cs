@@ -21,7 +21,8 @@ namespace VRMeeting.Tests
     {
         readonly List<object> events = new List<object>();
         static readonly Type[] listened = { typeof(SetAiNpcUiStatusEvent), typeof(CreateUserChatTextEvent), typeof(CreateAiNpcChatTextEvent),
-            typeof(ErrorResponseEvent), typeof(ViverseUseSuperAppPortalTransitToOtherRoomEvent), typeof(StopAssistantConversationEvent) };
+            typeof(ErrorResponseEvent), typeof(ViverseUseSuperAppPortalTransitToOtherRoomEvent), typeof(StopAssistantConversationEvent),
+            typeof(AppendLatestAiNpcChatTextEvent), typeof(VRMeeting.Events.HostControl.AIChatPanelOpenEvent), typeof(VRMeeting.Events.HostControl.AIChatPanelCloseEvent) };
 
         public AssistantTests()
         {
@@ -249,6 +250,73 @@ namespace VRMeeting.Tests
             Head.position = new Vector3(5, 1.6f, 3);
             EngineHost.Step();
             Assert.Equal(270f, card.eulerAngles.y, 1);
+        }
+
+        static string NpcAnswer(List<object> events) =>
+            ((CreateAiNpcChatTextEvent)events.Last(e => e is CreateAiNpcChatTextEvent)).text + string.Concat(events.SkipWhile(e => e != events.Last(x => x is CreateAiNpcChatTextEvent)).OfType<AppendLatestAiNpcChatTextEvent>().Select(e => e.text));
+
+        [Fact]
+        public void TypedChatPanelAsksThePersonaService()
+        {
+            LoadGallery();
+            EngineHost.PressKey(KeyCode.F12);
+            EngineHost.Run(1.2f);
+            var panel = UnityEngine.Object.FindObjectOfType<AIChatPanelController>();
+            Assert.Single(events.OfType<VRMeeting.Events.HostControl.AIChatPanelOpenEvent>());
+            Assert.Equal(new Vector3(0, 1.6f, -4), panel.transform.position);
+            var content = panel.transform.Find("ScrollView/Content");
+            Assert.Equal(1, content.childCount);
+
+            panel.OnSubmitClick();
+            panel.OnInputEditBoxClick();
+            var keyboard = UnityEngine.Object.FindObjectOfType<VRMeeting.Menu.MultiLanguageKeyboardBaseController>();
+            keyboard.OnCharacterKeyClick("Who built this?");
+            keyboard.OnEnterKeyClick();
+            EngineHost.Run(0.3f);
+
+            Assert.Equal(2, content.childCount);
+            Assert.Equal("Ava here. You asked: Who built this? That is a good question.", content.GetChild(1).Find("Answer").GetComponent<TextMeshProUGUI>().text);
+            Assert.True(GameObject.Find("VRM").GetComponent<AudioSource>().isPlaying);
+            Assert.Equal(0f, panel.transform.Find("ScrollView").GetComponent<ScrollRect>().verticalNormalizedPosition);
+
+            panel.OnCloseBtnClick();
+            EngineHost.Step();
+            Assert.Single(events.OfType<VRMeeting.Events.HostControl.AIChatPanelCloseEvent>());
+            Assert.Null(UnityEngine.Object.FindObjectOfType<AIChatPanelController>());
+        }
+
+        [Theory]
+        [InlineData(0, "Inworld here. You asked: What can I see in this gallery? That is a good question.")]
+        [InlineData(1, "DeepQ here. You asked: What can I see in this gallery? That is a good question.")]
+        [InlineData(2, "Ava here. You asked: What can I see in this gallery? That is a good question.")]
+        public void PresetQuestionIsAskedByEverySolution(int tabs, string answer)
+        {
+            LoadGallery();
+            WalkUpAndListen();
+            for (int i = 0; i < tabs + 1; i++)
+            {
+                EngineHost.PressKey(KeyCode.Tab);
+                EngineHost.Run(0.3f);
+            }
+            EventBus.TriggerEvent(new StartAssistantConversationEvent(false, Hand.RIGHT));
+            EngineHost.Run(0.2f);
+            var buttons = new[] { "gallery_question.wav", "missing.wav" }.Select(file =>
+            {
+                var button = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("MWC/AiChatQuestionButton")).GetComponent<VRMeeting.MWC.ChatUI.AiChatUISingleQuestionController>();
+                button.SetupData(new VRMeeting.MWC.ChatUI.AiQuestionData { questText = "What can I see in this gallery?", questWavFilename = file });
+                return button;
+            }).ToList();
+            Assert.Equal("What can I see in this gallery?", buttons[0].transform.Find("SimpleModeText").GetComponent<TextMeshProUGUI>().text);
+
+            buttons[1].OnPressUp();
+            Assert.DoesNotContain(events, e => e is AppendLatestAiNpcChatTextEvent || e is CreateUserChatTextEvent);
+            buttons[0].OnPressUp();
+            EngineHost.Run(1.5f);
+
+            Assert.Equal(answer, NpcAnswer(events));
+            Assert.False(buttons[1].GetComponent<VRMeeting.Menu.InteractionMenu.InteractButton>().IsBtnEnable);
+            EngineHost.Run(2f);
+            Assert.True(buttons[1].GetComponent<VRMeeting.Menu.InteractionMenu.InteractButton>().IsBtnEnable);
         }
     }
 }
