@@ -96,7 +96,6 @@ namespace UnityEngine
         internal readonly float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -115,12 +114,6 @@ namespace UnityEngine
         readonly Func<bool> predicate;
         public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
         public override bool keepWaiting => !predicate();
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
     }
     public class AsyncOperation : YieldInstruction
     {
@@ -198,12 +191,9 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime { get; internal set; } = EngineHost.FrameTime;
-        public static float unscaledDeltaTime => deltaTime;
         public static float time { get; internal set; }
-        public static float unscaledTime => time;
         public static float realtimeSinceStartup => time;
         public static int frameCount { get; internal set; }
-        public static float timeScale { get; set; } = 1f;
     }
 
     public enum KeyCode
@@ -232,7 +222,6 @@ namespace UnityEngine
         public static int height { get; set; } = 1080;
     }
 
-    public enum RuntimePlatform { LinuxPlayer, WindowsPlayer, Android, OSXPlayer }
     public enum LogType { Error, Assert, Warning, Log, Exception }
 
     public static class Application
@@ -249,10 +238,6 @@ namespace UnityEngine
                 return path;
             }
         }
-        public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static bool isEditor => false;
-        public static string version => "1.0.0";
 
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
@@ -266,14 +251,9 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Application.Log(message?.ToString(), LogType.Log);
-        public static void Log(object message, Object context) => Log(message);
         public static void LogWarning(object message) => Application.Log(message?.ToString(), LogType.Warning);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Application.Log(message?.ToString(), LogType.Error);
-        public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception exception) => Application.Log(exception.ToString(), LogType.Exception);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
     }
 
     /// <summary>Kept in a JSON file under persistentDataPath.</summary>
@@ -286,12 +266,8 @@ namespace UnityEngine
 
         public static void SetInt(string key, int value) => Values[key] = value;
         public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out var v) ? Convert.ToInt32(v) : defaultValue;
-        public static void SetFloat(string key, float value) => Values[key] = value;
-        public static float GetFloat(string key, float defaultValue = 0f) => Values.TryGetValue(key, out var v) ? Convert.ToSingle(v) : defaultValue;
         public static void SetString(string key, string value) => Values[key] = value;
         public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) ? Convert.ToString(v) : defaultValue;
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) => Values.Remove(key);
         public static void DeleteAll() => Values.Clear();
         public static void Save() => File.WriteAllText(FilePath, JsonConvert.SerializeObject(Values));
     }

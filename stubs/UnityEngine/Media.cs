@@ -38,13 +38,9 @@ namespace UnityEngine
         public AudioClip clip { get; set; }
         public bool loop { get; set; }
         public float volume { get; set; } = 1f;
-        public bool mute { get; set; }
-        public bool playOnAwake { get; set; }
         public bool isPlaying => !float.IsNaN(startedAt) && clip != null && (loop || Time.time - startedAt < clip.length);
-        public float time => isPlaying ? (Time.time - startedAt) % Math.Max(clip.length, 1e-6f) : 0f;
         public void Play() => startedAt = Time.time;
         public void Stop() => startedAt = float.NaN;
-        public void PlayOneShot(AudioClip oneShot) { clip = oneShot; Play(); }
     }
 
     /// <summary>The device: Start gives a looping clip that the host writes samples into, as if spoken.</summary>
@@ -77,6 +73,8 @@ namespace UnityEngine
         public int width { get; protected set; }
         public int height { get; protected set; }
     }
+
+    public sealed class Sprite : Object { }
 
     public sealed class Texture2D : Texture
     {
@@ -120,9 +118,4 @@ namespace UnityEngine
         }
     }
 
-    public sealed class Sprite : Object
-    {
-        public Texture2D texture { get; private set; }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture };
-    }
 }

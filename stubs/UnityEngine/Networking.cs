@@ -35,7 +35,6 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequest : IDisposable
     {
-        public const string kHttpVerbGET = "GET", kHttpVerbPOST = "POST";
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 
         static readonly HttpClient client = new HttpClient();
@@ -54,9 +53,7 @@ namespace UnityEngine.Networking
             this.uploadHandler = uploadHandler;
         }
 
-        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
-        public static UnityWebRequest Post(string uri, string postData, string contentType) =>
-            new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(postData)) { contentType = contentType });
+        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, "GET", new DownloadHandlerBuffer(), null);
 
         public string url { get; set; }
         public string method { get; set; }
@@ -67,8 +64,6 @@ namespace UnityEngine.Networking
         public string error { get; private set; }
         public long responseCode { get; private set; }
         public bool isDone => operation?.isDone ?? false;
-        public bool isNetworkError => result == Result.ConnectionError;
-        public bool isHttpError => result == Result.ProtocolError;
 
         public void SetRequestHeader(string name, string value) => headers[name] = value;
 
@@ -107,7 +102,6 @@ namespace UnityEngine.Networking
             }
         }
 
-        public void Abort() { }
         public void Dispose() => message.Dispose();
     }
 }

@@ -42,8 +42,6 @@ namespace UnityEngine
         {
             if (obj) SceneObjects.pendingDestroys.Add((obj, Time.time + t));
         }
-        public static void DestroyImmediate(Object obj) => SceneObjects.DestroyNow(obj);
-        public static void DontDestroyOnLoad(Object target) { }
 
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
         public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
@@ -59,12 +57,7 @@ namespace UnityEngine
         internal bool isAsset;
         bool active = true;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
-        public GameObject(string name, params Type[] components) : this(name, false)
-        {
-            foreach (var type in components) AddComponent(type);
-        }
         internal GameObject(string name, bool asAsset)
         {
             this.name = name;
@@ -77,8 +70,6 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public bool activeSelf => active;
         public bool activeInHierarchy => active && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-        public string tag { get; set; } = "Untagged";
-        public int layer { get; set; }
 
         public void SetActive(bool value)
         {
@@ -103,13 +94,6 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
             SceneObjects.Hierarchy(this).Where(go => includeInactive || go.activeInHierarchy || go.isAsset).SelectMany(go => go.GetComponents<T>()).ToArray();
-        public T GetComponentInParent<T>()
-        {
-            for (var t = transform; t != null; t = t.parent)
-                if (t.gameObject.GetComponent<T>() is T found && found != null) return found;
-            return default;
-        }
-        public bool CompareTag(string otherTag) => tag == otherTag;
 
         /// <summary>Finds an active scene object by name, or by a path of names from a root.</summary>
         public static GameObject Find(string name)
@@ -135,13 +119,11 @@ namespace UnityEngine
         public GameObject gameObject => gameObjectRef;
         public Transform transform => gameObjectRef.transform;
         public override string name { get => gameObjectRef.name; set => gameObjectRef.name = value; }
-        public string tag { get => gameObjectRef.tag; set => gameObjectRef.tag = value; }
         public T GetComponent<T>() => gameObjectRef.GetComponent<T>();
         public Component GetComponent(Type type) => gameObjectRef.GetComponent(type);
         public T[] GetComponents<T>() => gameObjectRef.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObjectRef.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObjectRef.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => gameObjectRef.GetComponentInParent<T>();
     }
 
     public class Behaviour : Component
@@ -175,26 +157,15 @@ namespace UnityEngine
         public void StopCoroutine(IEnumerator routine) => coroutines.Where(c => c.root == routine).ToList().ForEach(c => c.Stop());
         public void StopCoroutine(Coroutine routine) => routine?.Stop();
         public void StopAllCoroutines() => coroutines.ToList().ForEach(c => c.Stop());
-        public static void print(object message) => Debug.Log(message);
     }
 
-    public class ScriptableObject : Object
-    {
-        public static T CreateInstance<T>() where T : ScriptableObject => Activator.CreateInstance<T>();
-    }
+    public class ScriptableObject : Object { }
+
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class CreateAssetMenuAttribute : Attribute { public string fileName, menuName; }
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public sealed class RequireComponent : Attribute { public RequireComponent(Type type) { } }
 
     /// <summary>The scene's objects and the engine's rules for them.</summary>
     internal static class SceneObjects
@@ -320,7 +291,6 @@ namespace UnityEngine
             {
                 var copy = new GameObject(source.name, true);
                 copy.SetActive(source.activeSelf);
-                copy.tag = source.tag;
                 map[source] = copy;
                 map[source.transform] = copy.transform;
                 for (int i = 1; i < source.components.Count; i++)

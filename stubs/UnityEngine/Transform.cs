@@ -16,7 +16,6 @@ namespace UnityEngine
         public Vector3 localScale { get; set; } = Vector3.one;
 
         public Transform parent { get => parentRef; set => SetParent(value, true); }
-        public Transform root => parentRef == null ? this : parentRef.root;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
@@ -26,12 +25,6 @@ namespace UnityEngine
             foreach (var part in path.Split('/'))
                 if ((t = t?.children.FirstOrDefault(c => c.gameObject.name == part)) == null) return null;
             return t;
-        }
-        public void SetAsLastSibling()
-        {
-            if (parentRef == null) return;
-            parentRef.children.Remove(this);
-            parentRef.children.Add(this);
         }
 
         public void SetParent(Transform p) => SetParent(p, true);
@@ -85,7 +78,6 @@ namespace UnityEngine
         public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
 
         public Vector3 TransformPoint(Vector3 local)
         {
@@ -99,10 +91,7 @@ namespace UnityEngine
             return new Vector3(local.x / s.x, local.y / s.y, local.z / s.z);
         }
         public void LookAt(Vector3 worldPosition) => rotation = Quaternion.LookRotation(worldPosition - position, Vector3.up);
-        public void LookAt(Transform target) => LookAt(target.position);
         public void Rotate(float xAngle, float yAngle, float zAngle) => localRotation = localRotation * Quaternion.Euler(xAngle, yAngle, zAngle);
-        public void Rotate(Vector3 eulers) => Rotate(eulers.x, eulers.y, eulers.z);
-        public void Translate(Vector3 translation) => position += rotation * translation;
     }
 
     /// <summary>Every GameObject of the stand-in holds one, so UI and scene objects alike answer GetComponent&lt;RectTransform&gt;.</summary>

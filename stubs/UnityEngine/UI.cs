@@ -5,27 +5,14 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-
-    [Serializable]
-    public class UnityEvent
-    {
-        readonly List<UnityAction> listeners = new List<UnityAction>();
-        public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
-        public void RemoveAllListeners() => listeners.Clear();
-        public void Invoke() => listeners.ToArray().ForEach(l => l());
-    }
 
     [Serializable]
     public class UnityEvent<T0>
     {
         readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
-        public void RemoveAllListeners() => listeners.Clear();
         public void Invoke(T0 arg0) => listeners.ToArray().ForEach(l => l(arg0));
     }
 
@@ -49,16 +36,6 @@ namespace UnityEngine.UI
     public class Image : Graphic
     {
         public Sprite sprite { get; set; }
-        public float fillAmount { get; set; } = 1f;
-    }
-    public class Selectable : Behaviour
-    {
-        public bool interactable { get; set; } = true;
-    }
-    public class Button : Selectable
-    {
-        [Serializable] public class ButtonClickedEvent : Events.UnityEvent { }
-        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
     }
     public class ScrollRect : Behaviour
     {
@@ -83,23 +60,15 @@ namespace TMPro
     }
     public class TextMeshProUGUI : TMP_Text { }
 
-    public class TMP_InputField : UnityEngine.UI.Selectable
+    public class TMP_InputField : Behaviour
     {
         [System.Serializable] public class SubmitEvent : UnityEvent<string> { }
-        [System.Serializable] public class OnChangeEvent : UnityEvent<string> { }
         string value = "";
 
         public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
-        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-        public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public bool isFocused { get; private set; }
-        public string text
-        {
-            get => value;
-            set { SetTextWithoutNotify(value); onValueChanged.Invoke(this.value); }
-        }
+        public string text { get => value; set => SetTextWithoutNotify(value); }
         public void SetTextWithoutNotify(string input) => value = input ?? "";
         public void ActivateInputField() => isFocused = true;
-        public void DeactivateInputField() => isFocused = false;
     }
 }
