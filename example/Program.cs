@@ -125,7 +125,7 @@ static class Program
     {
         var found = Find(path);
         if (found != null) return (found, typeof(GameObject));
-        var type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes()).FirstOrDefault(t => t.Name == path);
+        var type = TypeNamed(path);
         var single = type?.GetProperty("Instance", BindingFlags.Static | BindingFlags.Public);
         if (type != null) return (single?.GetValue(null), single?.PropertyType ?? type);
         int slash = path.LastIndexOf('/');
@@ -207,6 +207,7 @@ static class Program
         catch (Exception) { return value.ToString(); }
     }
 
-    static Type FindType(string name) => AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
-        .FirstOrDefault(t => t.FullName == name || t.Name == name) ?? throw new ArgumentException("No type " + name);
+    static Type TypeNamed(string name) => AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes()).FirstOrDefault(t => t.FullName == name || t.Name == name);
+
+    static Type FindType(string name) => TypeNamed(name) ?? throw new ArgumentException("No type " + name);
 }

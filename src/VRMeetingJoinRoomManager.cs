@@ -1,8 +1,5 @@
 using System;
-using System.Collections;
-using System.Text;
 using UnityEngine;
-using UnityEngine.Networking;
 using VRMeeting.Session;
 
 namespace VRMeeting
@@ -11,7 +8,6 @@ namespace VRMeeting
     {
         Success,
         Fail,
-        NetworkError,
     }
 
     /// <summary>
@@ -31,37 +27,20 @@ namespace VRMeeting
             public string password;
         }
 
+        /// <summary>
+        /// Calls back once: Success, or Fail with the backend's message.
+        /// </summary>
         public void JoinFileRoom(string roomId, string password, Action<JoinRoomResultType, string> callback)
         {
-            StartCoroutine(JoinFileRoomRoutine(new JoinFileRoomInputData { roomId = roomId, password = password }, callback));
-        }
-
-        private IEnumerator JoinFileRoomRoutine(JoinFileRoomInputData input, Action<JoinRoomResultType, string> callback)
-        {
-            using (UnityWebRequest request = new UnityWebRequest(VrMeetingWebServiceHelper.ServerUrl + "/api/room/join", "POST"))
-            {
-                request.uploadHandler = new UploadHandlerRaw(Encoding.UTF8.GetBytes(JsonUtility.ToJson(input)));
-                request.downloadHandler = new DownloadHandlerBuffer();
-                request.SetRequestHeader("Content-Type", "application/json");
-                yield return request.SendWebRequest();
-
-                switch (request.result)
+            JoinFileRoomInputData input = new JoinFileRoomInputData { roomId = roomId, password = password };
+            new VrMeetingWebServiceHelper().PostRequest("/api/room/join", input,
+                (string inStr) =>
                 {
-                    case UnityWebRequest.Result.Success:
-                        VRMeetingDataManager.instance.SessionData.CurrentFileRoomData = JsonUtility.FromJson<FileRoomData>(request.downloadHandler.text);
-                        Debug.Log("[VRMeetingJoinRoomManager][JoinFileRoom] Joined room " + input.roomId);
-                        callback?.Invoke(JoinRoomResultType.Success, "");
-                        break;
-                    case UnityWebRequest.Result.ProtocolError:
-                        Debug.LogError("[VRMeetingJoinRoomManager][JoinFileRoom] " + request.downloadHandler.text);
-                        callback?.Invoke(JoinRoomResultType.Fail, request.downloadHandler.text);
-                        break;
-                    default:
-                        Debug.LogError("[VRMeetingJoinRoomManager][JoinFileRoom] " + request.error);
-                        callback?.Invoke(JoinRoomResultType.NetworkError, request.error);
-                        break;
-                }
-            }
+                    VRMeetingDataManager.instance.SessionData.CurrentFileRoomData = JsonUtility.FromJson<FileRoomData>(inStr);
+                    Debug.Log("[VRMeetingJoinRoomManager][JoinFileRoom] Joined room " + roomId);
+                    callback?.Invoke(JoinRoomResultType.Success, "");
+                },
+                (string inErr) => callback?.Invoke(JoinRoomResultType.Fail, inErr));
         }
     }
 }

@@ -31,15 +31,13 @@ namespace VRMeeting.Tests
                 "VRMeeting2DMenuManager", "MultiLanguageKeyboardManager", "SocialManager", "VRMeetingJoinRoomManager");
             VRMeetingDataManager.instance.UsersData.Me.Profile.Id = "user-alice";
             PlayerPrefs.DeleteAll();
-            foreach (var type in listened) Listen(type, true);
+            foreach (var type in listened) Listen(type, events, true);
         }
 
-        void Listen(Type type, bool start) => typeof(EventBus).GetMethod(start ? "StartListeningEvent" : "StopListeningEvent").MakeGenericMethod(type)
-            .Invoke(null, new object[] { Delegate.CreateDelegate(typeof(Action<>).MakeGenericType(type), events, typeof(List<object>).GetMethod("Add")) });
 
         public void Dispose()
         {
-            foreach (var type in listened) Listen(type, false);
+            foreach (var type in listened) Listen(type, events, false);
         }
 
         static AssistantManager Manager => AssistantManager.instance;

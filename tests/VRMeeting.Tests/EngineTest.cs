@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using StandInServers;
@@ -24,6 +25,11 @@ namespace VRMeeting.Tests
         {
             EngineHost.Reset();
         }
+
+        /// <summary>Starts or stops adding every event of the type to the list.</summary>
+        protected static void Listen(Type type, List<object> events, bool start) =>
+            typeof(CommonComponent.EventBus).GetMethod(start ? "StartListeningEvent" : "StopListeningEvent").MakeGenericMethod(type)
+                .Invoke(null, new object[] { Delegate.CreateDelegate(typeof(Action<>).MakeGenericType(type), events, typeof(List<object>).GetMethod("Add")) });
 
         /// <summary>Root objects of the scene, as the example's scene loading makes them.</summary>
         protected static GameObject Load(params string[] scenePrefabs) =>

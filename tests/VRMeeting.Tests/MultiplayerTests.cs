@@ -36,7 +36,7 @@ namespace VRMeeting.Tests
             manager = Load("VRMeetingMultiplayerManager").GetComponent<VRMeetingMultiplayerManager>();
             VRMeetingDataManager.instance.UsersData.Me.Profile.Id = "user-alice";
             foreach (var type in listened)
-                Listen(type, true);
+                Listen(type, events, true);
         }
 
         static readonly Type[] listened = { typeof(VRMeetingMultiplayerScreenCloseEvent), typeof(VRMeetingMultiplayerChangeEnvironmentEvent),
@@ -44,12 +44,10 @@ namespace VRMeeting.Tests
                 typeof(VRMeetingMultiplayerOtherPlayerOnlineStatusChangedEvent), typeof(OnOtherPlayerBRBModeChangedEvent), typeof(VRMeetingMultiplayerCastPDSScreenWithScreenIndexEvent),
                 typeof(VRMeetingMultiplayerCurrentStatusResponseEvent) };
 
-        void Listen(Type type, bool start) => typeof(EventBus).GetMethod(start ? "StartListeningEvent" : "StopListeningEvent").MakeGenericMethod(type)
-            .Invoke(null, new object[] { Delegate.CreateDelegate(typeof(Action<>).MakeGenericType(type), events, typeof(List<object>).GetMethod("Add")) });
 
         public void Dispose()
         {
-            foreach (var type in listened) Listen(type, false);
+            foreach (var type in listened) Listen(type, events, false);
             bob.Close();
         }
 

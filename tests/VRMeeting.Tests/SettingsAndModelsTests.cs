@@ -38,17 +38,15 @@ namespace VRMeeting.Tests
             VRMeetingDataManager.instance.UsersData.Me.Profile.Id = "user-alice";
             PlayerPrefs.DeleteAll();
             EngineHost.Step();
-            foreach (var type in listened) Listen(type, true);
+            foreach (var type in listened) Listen(type, events, true);
         }
 
         static readonly Type[] listened = { typeof(ReturnPolygonStreamingBudgetEvent), typeof(CloseModelCommandEvent), typeof(PDSMakeSelfPublishModelIsRoomCreatorCompleteEvent), typeof(ReturnSharedModelPlacedInfosEvent) };
 
-        void Listen(Type type, bool start) => typeof(EventBus).GetMethod(start ? "StartListeningEvent" : "StopListeningEvent").MakeGenericMethod(type)
-            .Invoke(null, new object[] { Delegate.CreateDelegate(typeof(Action<>).MakeGenericType(type), events, typeof(List<object>).GetMethod("Add")) });
 
         public void Dispose()
         {
-            foreach (var type in listened) Listen(type, false);
+            foreach (var type in listened) Listen(type, events, false);
             LanguageManager.Instance.ChangeLanguage("en");
             PDSSettingsUtils.ForceBETAFeatureConfig = false;
         }
