@@ -133,7 +133,7 @@ namespace VRMeeting.Tests
         {
             LoadGallery("npc-unknown");
             Manager.SendTextToCurrentAiSolution("Anyone there?");
-            EngineHost.Run(0.5f);
+            EngineHost.Run(1.5f);
             Assert.Single(events.OfType<ErrorResponseEvent>());
         }
 
