@@ -156,12 +156,39 @@ namespace VRMeeting.Tests
         }
 
         [Fact]
-        public void BackReopensSetupAndRoomChangesRefreshTheList()
+        public void SetupEventNextOpensTheOverviewAndBackReopensSetup()
+        {
+            Load("VRMeetingViverseForBusinessManager");
+            var owners = new Dictionary<string, VfbOwnerInfoBasic> { ["user-bob"] = new VfbOwnerInfoBasic { id = "user-bob", name = "Bob" } };
+            EventBus.TriggerEvent(new VfbShowBreakoutSetupPanelEvent(owners));
+            var setup = Object.FindObjectOfType<BreakoutDisscussionSetupUiController>();
+            setup.OnNextBtnClick();
+            Assert.Null(Object.FindObjectOfType<BreakoutOverviewUiController>());
+
+            var view = setup.GetComponent<BreakoutDisscussionSetupUiView>();
+            view.OnNumOfZonesDropDownClick();
+            setup.transform.Find("NumOfZonesDropDown").GetChild(1).GetComponent<SingleNumOfZonesItem>().OnClick();
+            view.OnExcludeSelfSwitchOnClick();
+            view.OnChooseHowToAssignAutoClick();
+            setup.OnNextBtnClick();
+            EngineHost.Step();
+            Assert.True(setup == null);
+            var overview = Object.FindObjectOfType<BreakoutOverviewUiController>();
+            Assert.Equal(2, overview.NumOfRegions);
+            Assert.Equal(new[] { "Alice (me)", "Bob (owner)", "Carol", "Dave" }, overview.transform.Find("Users").Cast<Transform>().Select(t => Text(t.gameObject, "Name")));
+
+            overview.OnBackBtnClick();
+            EngineHost.Step();
+            Assert.True(overview == null);
+            Assert.NotNull(Object.FindObjectOfType<BreakoutDisscussionSetupUiController>());
+        }
+
+        [Fact]
+        public void RoomChangesRefreshTheList()
         {
             var overview = Panel("BreakoutOverviewUi");
             var controller = overview.GetComponent<BreakoutOverviewUiController>();
-            var owners = new Dictionary<string, VfbOwnerInfoBasic>();
-            controller.SetupInitData(1, true, false, owners);
+            controller.SetupInitData(1, true, false, new Dictionary<string, VfbOwnerInfoBasic>());
 
             users.AddOnlineUser("user-erin", "Erin");
             EventBus.TriggerEvent(new OtherPlayerLeftRoomEvent("user-frank"));
@@ -170,13 +197,6 @@ namespace VRMeeting.Tests
             EngineHost.Pause(false);
             EngineHost.Step();
             Assert.DoesNotContain("Erin", Unassigned(overview));
-
-            VfbShowBreakoutSetupPanelEvent reopened = null;
-            System.Action<VfbShowBreakoutSetupPanelEvent> listener = e => reopened = e;
-            EventBus.StartListeningEvent(listener);
-            controller.OnBackBtnClick();
-            EventBus.StopListeningEvent(listener);
-            Assert.Same(owners, reopened.spaceOwnerMap);
         }
     }
 }

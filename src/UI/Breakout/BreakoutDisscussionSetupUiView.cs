@@ -193,6 +193,8 @@ namespace VRMeeting.UI.Breakout
         public void OnExcludeSelfSwitchOnClick()
         {
             isExcludeSelf = false;
+            excludeSelfSwitchOnBtn.SetActive(false);
+            excludeSelfSwitchOffBtn.SetActive(true);
             if (null != excludeSelfText)
                 excludeSelfText.text = LanguageManager.Instance.GetTextValue(NO_TEXT_L10N_KEY);
         }
@@ -200,6 +202,8 @@ namespace VRMeeting.UI.Breakout
         public void OnExcludeSelfSwitchOffClick()
         {
             isExcludeSelf = true;
+            excludeSelfSwitchOffBtn.SetActive(false);
+            excludeSelfSwitchOnBtn.SetActive(true);
             if (null != excludeSelfText)
                 excludeSelfText.text = LanguageManager.Instance.GetTextValue(YES_TEXT_L10N_KEY);
         }
@@ -207,6 +211,8 @@ namespace VRMeeting.UI.Breakout
         public void OnChooseHowToAssignAutoClick()
         {
             isAutoAssign = false;
+            chooseHowToAssignAutoBtn.SetActive(false);
+            chooseHowToAssignManualBtn.SetActive(true);
             if (null != assignAutoText)
                 assignAutoText.text = LanguageManager.Instance.GetTextValue(MANUAL_TEXT_L10N_KEY);
         }
@@ -214,6 +220,8 @@ namespace VRMeeting.UI.Breakout
         public void OnChooseHowToAssignManualClick()
         {
             isAutoAssign = true;
+            chooseHowToAssignManualBtn.SetActive(false);
+            chooseHowToAssignAutoBtn.SetActive(true);
             if (null != assignAutoText)
                 assignAutoText.text = LanguageManager.Instance.GetTextValue(AUTO_TEXT_L10N_KEY);
         }

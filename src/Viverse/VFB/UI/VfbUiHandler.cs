@@ -1,5 +1,8 @@
 using System.Collections.Generic;
+using CommonComponent;
 using UnityEngine;
+using VRMeeting.Events.Viverse;
+using VRMeeting.UI.Breakout;
 using VRMeeting.Viverse.DynamicSession;
 
 namespace VRMeeting.Viverse.VFB.UI
@@ -7,12 +10,14 @@ namespace VRMeeting.Viverse.VFB.UI
     /// <summary>
     /// Opens and closes the dynamic session panels: create or edit a session, invite participants, session info.
     /// Each panel is shown at the given position and rotation (euler angles) with the data it was given.
+    /// The breakout setup panel opens on its event with the event's owner map.
     /// </summary>
     public class VfbUiHandler : MonoBehaviour
     {
         [SerializeField] private GameObject dynamicSessionUi;
         [SerializeField] private GameObject inviteParticipantUi;
         [SerializeField] private GameObject dynamicSessionInfoUi;
+        [SerializeField] private GameObject breakoutSetupUiPrefab;
 
         public AddDynamicSessionInputModel SessionInputData { get; private set; }
         public bool IsCreateOrUpdateFailedBack { get; private set; }
@@ -29,6 +34,21 @@ namespace VRMeeting.Viverse.VFB.UI
         public string InfoRoomId { get; private set; }
         public string InfoSpaceName { get; private set; }
         public string InfoCustomSceneName { get; private set; }
+
+        void OnEnable()
+        {
+            EventBus.StartListeningEvent<VfbShowBreakoutSetupPanelEvent>(OnVfbShowBreakoutSetupPanelEvent);
+        }
+
+        void OnDisable()
+        {
+            EventBus.StopListeningEvent<VfbShowBreakoutSetupPanelEvent>(OnVfbShowBreakoutSetupPanelEvent);
+        }
+
+        private void OnVfbShowBreakoutSetupPanelEvent(VfbShowBreakoutSetupPanelEvent inEvent)
+        {
+            Instantiate(breakoutSetupUiPrefab).GetComponent<BreakoutDisscussionSetupUiController>().SetupInitData(inEvent.spaceOwnerMap);
+        }
 
         public void ShowDynamicSessionUi(Vector3 inPos, Vector3 inRot, AddDynamicSessionInputModel inData, bool inIsCreateOrUpdateFailedBack)
         {
