@@ -287,6 +287,7 @@ public class AIChatPanelController : MonoBehaviour
     void OnKeyboardInputChange(string inStr)
     {
         Debug.Log("OnKeyboardInputChange Text:" + inStr);
+        _inputField.text = inStr;
     }
 
     private void OnInputDirty(bool isDirty)

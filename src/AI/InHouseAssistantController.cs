@@ -651,10 +651,12 @@ namespace VRMeeting.AI
         }
 
         /// <summary>
-        /// When the user stops speaking, the audio gathered for the question is sent.
+        /// When the user stops speaking, the audio gathered for the question is sent, while this is the current solution.
         /// </summary>
         private void OnLocalPlayerStoppedSpeaking(VRMeeting.Events.VoiceChat.VoiceChatLocalPlayerStoppedSpeakingEvent inEvent)
         {
+            if (AssistantManager.instance.GetCurrentAssistantController() != this)
+                return;
             audioDataCount = inEvent.packetCount;
             CoroutineInfo coUtineInfo = new CoroutineInfo(coroutineId, StartCoroutine(ProcessMessage(coroutineId)));
             listCoroutine.Add(coUtineInfo);

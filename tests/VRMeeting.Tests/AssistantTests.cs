@@ -277,6 +277,14 @@ namespace VRMeeting.Tests
             Assert.True(GameObject.Find("VRM").GetComponent<AudioSource>().isPlaying);
             Assert.Equal(0f, panel.transform.Find("ScrollView").GetComponent<ScrollRect>().verticalNormalizedPosition);
 
+            VRSystem.instance.IsNonVRMode = false;
+            panel.OnInputEditBoxClick();
+            keyboard.OnCharacterKeyClick("And when?");
+            keyboard.OnOutputKeyClick();
+            panel.OnSubmitClick();
+            EngineHost.Run(0.3f);
+            Assert.Equal("Ava here. You asked: And when? That is a good question.", content.GetChild(2).Find("Answer").GetComponent<TextMeshProUGUI>().text);
+
             panel.OnCloseBtnClick();
             EngineHost.Step();
             Assert.Single(events.OfType<VRMeeting.Events.HostControl.AIChatPanelCloseEvent>());
@@ -284,10 +292,10 @@ namespace VRMeeting.Tests
         }
 
         [Theory]
-        [InlineData(0, "Inworld here. You asked: What can I see in this gallery? That is a good question.")]
-        [InlineData(1, "DeepQ here. You asked: What can I see in this gallery? That is a good question.")]
-        [InlineData(2, "Ava here. You asked: What can I see in this gallery? That is a good question.")]
-        public void PresetQuestionIsAskedByEverySolution(int tabs, string answer)
+        [InlineData(0, "Inworld here. You asked: What can I see in this gallery? That is a good question.", AiSolutionStatus.Listening)]
+        [InlineData(1, "DeepQ here. You asked: What can I see in this gallery? That is a good question.", AiSolutionStatus.Processing)]
+        [InlineData(2, "Ava here. You asked: What can I see in this gallery? That is a good question.", AiSolutionStatus.Processing)]
+        public void PresetQuestionIsAskedByEverySolution(int tabs, string answer, AiSolutionStatus firstStatus)
         {
             LoadGallery();
             WalkUpAndListen();
@@ -308,9 +316,11 @@ namespace VRMeeting.Tests
 
             buttons[1].OnPressUp();
             Assert.DoesNotContain(events, e => e is AppendLatestAiNpcChatTextEvent || e is CreateUserChatTextEvent);
+            int mark = events.Count;
             buttons[0].OnPressUp();
             EngineHost.Run(1.5f);
 
+            Assert.Equal(firstStatus, events.Skip(mark).OfType<SetAiNpcUiStatusEvent>().First().status);
             Assert.Equal(answer, NpcAnswer(events));
             Assert.False(buttons[1].GetComponent<VRMeeting.Menu.InteractionMenu.InteractButton>().IsBtnEnable);
             EngineHost.Run(2f);
