@@ -98,7 +98,9 @@ public class AIChatPanelController : MonoBehaviour
     public void OnSubmitClick()
     {
 
-        if (string.IsNullOrEmpty(_inputField.text))
+        // The "waiting..." placeholder counts as empty, so submitting again while a request is
+        // in flight sends nothing.
+        if (string.IsNullOrEmpty(_inputField.text) || _inputField.text == "waiting...")
         {
             return;
         }
@@ -107,8 +109,8 @@ public class AIChatPanelController : MonoBehaviour
         // reads mQuestion rather than the field.
         mQuestion = _inputField.text;
         _inputField.text = "waiting...";
-        // Nothing blocks a second submit while a request is in flight, so replies can arrive and
-        // be listed out of order.
+        // A new question typed over the placeholder is still sent while a request is in flight,
+        // so replies can arrive and be listed out of order.
         StartCoroutine(SendChatRequest());
     }
 
@@ -214,9 +216,8 @@ public class AIChatPanelController : MonoBehaviour
 
         // The keyboard is placed 0.65 units along the gaze and 0.55 units below the head.
         var targetPosition = headLocalTransform.position + (headLocalTransform.forward * 0.65f + new Vector3(0, -0.55f, 0));
-        // Tilted 50 degrees down from the head pitch; the z term takes the quaternion's z
-        // component, not an Euler angle.
-        var targetRotation = new Vector3(headLocalTransform.rotation.eulerAngles.x + 50f, headLocalTransform.rotation.eulerAngles.y, headLocalTransform.rotation.z);
+        // Tilted 50 degrees down from the head pitch, with the head's yaw and roll.
+        var targetRotation = new Vector3(headLocalTransform.rotation.eulerAngles.x + 50f, headLocalTransform.rotation.eulerAngles.y, headLocalTransform.rotation.eulerAngles.z);
 
         ManagerComponent<MultiLanguageKeyboardManager>.Instance.SetPrivate(false);
         // Non-VR mode binds the keyboard straight to the input field and submits on Enter; in VR,

@@ -1063,6 +1063,7 @@ namespace VRMeeting.AI
             else
             {
                 Debug.LogError("[AssistantManager][TransitToRoom] roomInfo is null.");
+                return;
             }
 
             StartCoroutine(UpdateAppPortalTransform());

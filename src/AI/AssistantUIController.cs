@@ -655,9 +655,8 @@ namespace VRMeeting.AI
 
             // The name card sits 2.1 units above the avatar origin, at unit local scale.
             nameCardObj.transform.localPosition = new Vector3(0, 2.1f, 0);
-            // This assigns the avatar's world rotation as a local rotation under that same avatar,
-            // so the card's world rotation is the avatar's rotation applied twice.
-            nameCardObj.transform.localRotation = inAiNpcGo.transform.rotation;
+            // The card takes the avatar's world rotation.
+            nameCardObj.transform.rotation = inAiNpcGo.transform.rotation;
             NpcAiNameCardController aiNameCard = nameCardObj.GetComponent<NpcAiNameCardController>();
             if (aiNameCard != null)
             {

@@ -191,9 +191,10 @@ namespace VRMeeting.AI
                     {
 
                         
-                        // In audio mode everything up to the next boundary, or the whole buffer if
-                        // none has arrived yet, is audio payload.
-                        int contentEnd = index == -1 ? fullBuffer.Count : index;
+                        // In audio mode everything up to the next boundary is audio payload. If none
+                        // has arrived yet, the last bytes that could be the start of a boundary
+                        // split by the read are kept back for the next read.
+                        int contentEnd = index == -1 ? Math.Max(0, fullBuffer.Count - boundaryBytes.Length + 1) : index;
                     
                         if (contentEnd > 0)
                         {
@@ -237,10 +238,10 @@ namespace VRMeeting.AI
                         break;
                     }
                     
-                    // The part runs from this boundary up to the next one, or to the end of the
-                    // buffer if the next has not arrived yet.
+                    // The part runs from this boundary up to the next one, or, if the next has not
+                    // arrived yet, to the end of the buffer less the bytes that could start it.
                     int nextIndex = IndexOf(fullBytes, boundaryBytes, index + boundaryBytes.Length);
-                    int bufferNextIndex = nextIndex != -1 ? nextIndex : fullBuffer.Count;
+                    int bufferNextIndex = nextIndex != -1 ? nextIndex : Math.Max(index, fullBuffer.Count - boundaryBytes.Length + 1);
                     int partLen = bufferNextIndex - index;
 
                     // Only the boundary marker itself is present so far; wait for its header and
@@ -521,11 +522,12 @@ namespace VRMeeting.AI
                         byte[] cr = new byte[2];
                         var audioBytesArray = audioByteBuffer.ToArray();
                         // Reads the last two bytes to drop a trailing CRLF that belongs to the
-                        // multipart framing rather than the audio; this indexing needs at least
-                        // two queued bytes, so the flush path assumes the audio part delivered
-                        // data.
-                        cr[0] = audioBytesArray[audioBytesArray.Length - 2];
-                        cr[1] = audioBytesArray[audioBytesArray.Length - 1];
+                        // multipart framing rather than the audio, when two bytes are queued.
+                        if (audioBytesArray.Length >= 2)
+                        {
+                            cr[0] = audioBytesArray[audioBytesArray.Length - 2];
+                            cr[1] = audioBytesArray[audioBytesArray.Length - 1];
+                        }
 
                         if (cr[0] == '\r' && cr[1] == '\n')
                         {

@@ -222,7 +222,7 @@ namespace VRMeeting.Tests
 
             EventBus.TriggerEvent(new CreateAiNpcChatTextEvent("Hel"));
             EventBus.TriggerEvent(new AppendLatestAiNpcChatTextEvent("lo"));
-            Assert.Equal(("Hello", "lo"), (Panel.GetComponentsInChildren<NpcAiChatBubbleController>(true).Last().transform.Find("Npc/Text").GetComponent<TextMeshProUGUI>().text,
+            Assert.Equal(("Hello", "Hello"), (Panel.GetComponentsInChildren<NpcAiChatBubbleController>(true).Last().transform.Find("Npc/Text").GetComponent<TextMeshProUGUI>().text,
                 view.Find("Simple/NpcText").GetComponent<TextMeshProUGUI>().text));
 
             Panel.OnToFullModeBtnClick();
@@ -270,6 +270,7 @@ namespace VRMeeting.Tests
             var keyboard = UnityEngine.Object.FindObjectOfType<VRMeeting.Menu.MultiLanguageKeyboardBaseController>();
             keyboard.OnCharacterKeyClick("Who built this?");
             keyboard.OnEnterKeyClick();
+            panel.OnSubmitClick();
             EngineHost.Run(0.3f);
 
             Assert.Equal(2, content.childCount);
@@ -289,6 +290,25 @@ namespace VRMeeting.Tests
             EngineHost.Step();
             Assert.Single(events.OfType<VRMeeting.Events.HostControl.AIChatPanelCloseEvent>());
             Assert.Null(UnityEngine.Object.FindObjectOfType<AIChatPanelController>());
+        }
+
+        /// <summary>Ends every read at the given position once, as a network read may.</summary>
+        class SplitReads : System.IO.MemoryStream
+        {
+            readonly int cut;
+            public SplitReads(byte[] data, int cut) : base(data) { this.cut = cut; }
+            public override int Read(byte[] buffer, int offset, int count) => base.Read(buffer, offset, Position < cut ? (int)Math.Min(count, cut - Position) : count);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task AReadEndingInsideTheBoundaryAfterTheAudioKeepsTheTextThatFollows()
+        {
+            static string Part(string headers, string content) => $"--boundary\r\n{headers}\r\n\r\n{content}\r\n";
+            var body = Part("X-Stream-Type: transcription", "Hi") + Part("X-Stream-Type: llm_response", "Hello ")
+                + Part("X-Stream-Type: text_to_speech\r\nContent-Type: audio/wav", new string('a', 100)) + Part("X-Stream-Type: llm_response", "again.") + "--boundary--\r\n";
+            var handler = new InHouseAssistantController.HttpClientStreamHandler(0, new List<object>());
+            await handler.ProcessStreamAsync(new SplitReads(System.Text.Encoding.UTF8.GetBytes(body), body.LastIndexOf("--boundary\r\n") + 5), default);
+            Assert.Equal("Hello again.", handler.Answer);
         }
 
         [Theory]
@@ -318,6 +338,8 @@ namespace VRMeeting.Tests
             Assert.DoesNotContain(events, e => e is AppendLatestAiNpcChatTextEvent || e is CreateUserChatTextEvent);
             int mark = events.Count;
             buttons[0].OnPressUp();
+            buttons[1].gameObject.SetActive(false);
+            buttons[1].gameObject.SetActive(true);
             EngineHost.Run(1.5f);
 
             Assert.Equal(firstStatus, events.Skip(mark).OfType<SetAiNpcUiStatusEvent>().First().status);

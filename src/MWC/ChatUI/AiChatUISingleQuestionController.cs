@@ -40,6 +40,12 @@ namespace VRMeeting.MWC.ChatUI
         private void OnEnable()
         {
             EventBus.StartListeningEvent<DisableAiChatDefaultQForAWhileEvent>(OnDisableAiChatDefaultQForAWhileEvent);
+            // Hiding the object ends a running disable window before it enables the button again,
+            // so the window starts again when the object is shown.
+            if (disableBtnForAWhileCoroutine != null)
+            {
+                disableBtnForAWhileCoroutine = StartCoroutine(DisableBtnForAWhile());
+            }
         }
         private void OnDisable()
         {
@@ -226,7 +232,7 @@ namespace VRMeeting.MWC.ChatUI
             try
             {
                 Inworld.WavUtility.ConvertAudioClipDataToInt16ByteArray(dataFromAudioClip,
-                                                                dataFromAudioClip.Length * audioClipFromWav.channels,
+                                                                dataFromAudioClip.Length,
                                                                 bytes);
             }
             catch (System.Exception e)
@@ -262,6 +268,7 @@ namespace VRMeeting.MWC.ChatUI
             {
                 button.SetBtnEnable(true);
             }
+            disableBtnForAWhileCoroutine = null;
         }
     }
 }

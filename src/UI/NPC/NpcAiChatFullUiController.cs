@@ -400,11 +400,10 @@ namespace VRMeeting.UI.NPC
 
                 case AiSolutionStatus.AudioPlayingFinished:
                     // Listening restarts automatically after playback ends, but only when the
-                    // previous status was Processing, Responding or Standby. A finish arriving
-                    // while already Listening does not start a second session.
+                    // previous status was Processing or Responding. A finish arriving while already
+                    // Listening, or after the user stopped listening (Standby), starts no session.
                     if (lastStatus == AiSolutionStatus.Processing
-	                    || lastStatus == AiSolutionStatus.Responding
-	                    || lastStatus == AiSolutionStatus.Standby)
+	                    || lastStatus == AiSolutionStatus.Responding)
                     {
 	                    EventBus.TriggerEvent(new StartAssistantConversationEvent(false, Hand.RIGHT));
 	                    chatUIView.OnStartListeningButtonClick();

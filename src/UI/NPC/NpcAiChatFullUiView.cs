@@ -180,10 +180,9 @@ namespace VRMeeting.UI.NPC
             // also for simple Ui
             if (null != simpleModeNpcText)
             {
-                // This overwrites the compact text with only the appended piece, not the whole
-                // bubble: appending "lo" after "Hel" leaves the full bubble at "Hello" but the
-                // compact view at "lo".
-                simpleModeNpcText.text = inStr;
+                // The compact text gets the piece appended too, so it shows the whole reply like
+                // the bubble: appending "lo" after "Hel" shows "Hello" in both.
+                simpleModeNpcText.text += inStr;
             }
             
             if (autoMoveChatBubbleContentDownToBottomCoroutine != null)
@@ -229,9 +228,9 @@ namespace VRMeeting.UI.NPC
                     chatBubbleController.gameObject.SetActive(true);
                     chatBubbleController.SelectChatBubble(isNpc);
                     chatBubbleController.AppendChatText(inStr);
-                    // The "tt" AM/PM marker comes after a 24-hour hour, so 14:05:09 shows as
-                    // "14:05:09 PM"; the marker text depends on the current culture.
-                    chatBubbleController.UpdateTimeText(DateTime.Now.ToString("HH:mm:ss tt"));
+                    // A 12-hour hour with the "tt" AM/PM marker, so 14:05:09 shows as
+                    // "02:05:09 PM"; the marker text depends on the current culture.
+                    chatBubbleController.UpdateTimeText(DateTime.Now.ToString("hh:mm:ss tt"));
                     chatBubbles.Add(chatBubbleController);
                     
                     if (isNpc)
