@@ -241,16 +241,15 @@ namespace VRMeeting
 				return;
 			}
 
-			// Only one pending callback is kept; a second call before the first reply overwrites
-			// it, and the first reply then fires the newer callback and clears it.
+			// Each reply sets its own call's callback again before it fires, so a second call
+			// before the first reply does not take the first caller's callback.
 			retrieveAllMeetingsOfOrgCb = inCb;
 
 			VrMeetingWebServiceHelperForCustomScene tempHelper = new VrMeetingWebServiceHelperForCustomScene();
 			RetrieveAllOrgMeetingsInputData tempInput = new RetrieveAllOrgMeetingsInputData();
 			tempInput.orgId = inOrgId;
-			// The caller's error callback goes straight to the helper, so on failure
-			// retrieveAllMeetingsOfOrgCb is left set and fires on the next successful reply.
-			tempHelper.RetrieveAllOrgMeetingsRequest(tempInput, OnRetrieveAllMeetingsOfOrgComplete, inErrCb);
+			// The caller's error callback goes straight to the helper.
+			tempHelper.RetrieveAllOrgMeetingsRequest(tempInput, (string inStr) => { retrieveAllMeetingsOfOrgCb = inCb; OnRetrieveAllMeetingsOfOrgComplete(inStr); }, inErrCb);
         }
 
 		private void OnRetrieveAllMeetingsOfOrgComplete(string inStr)
@@ -939,12 +938,17 @@ namespace VRMeeting
 				if (null != newSelectContainerUiController)
 				{
 					newSelectContainerUiController.SetUserInfo(inUserInfo);
-					// The building request is asynchronous. If the panel is closed before it
-					// returns, the callback runs against the destroyed controller.
+					// The building request is asynchronous. If the panel is closed or made anew
+					// before it returns, the reply is dropped.
+					VfbNewSelectContainerUiController tempController = newSelectContainerUiController;
 					VRMeetingVFBOMCManager.Instance.GetUserBuildings(
 						VRMeetingDataManager.instance.UsersData.Me.Profile.Id, 
 						(VfbUserBuildingInfos inBuildingInfo) => {
 							Debug.Log("[VRMeetingViverseForBusinessManager][CreateNewContainerSelectionUi] GetUserBuildings complete");
+							if (null == newSelectContainerUiController || tempController != newSelectContainerUiController)
+							{
+								return;
+							}
 							newSelectContainerUiController.ShowAllContainers(inBuildingInfo);
 							newSelectContainerUiController.SelectFirstOrg();
 						}, 

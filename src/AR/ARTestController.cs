@@ -54,8 +54,7 @@ namespace VRMeeting.AR
         
         public void OnClickARTest()
         {
-            // The office is hidden before the join call and is not restored here even when the
-            // join fails.
+            // The office is hidden before the join call; a failed join shows it again.
             officeObj.SetActive(false);
             CommonComponent.ManagerComponent<VRMeetingJoinRoomManager>.Instance.JoinFileRoom("YOUR_ROOM_ID", "YOUR_ROOM_PASSWORD",
                 JoinArTestRoomFailCallback);
@@ -73,6 +72,7 @@ namespace VRMeeting.AR
             else
             {
                 Debug.LogError($"[ARTestController] Join ArTestRoom Fail");
+                officeObj.SetActive(true);
             }
         }
     }

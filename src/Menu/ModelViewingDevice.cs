@@ -414,8 +414,11 @@ public partial class ModelViewingDevice : MonoBehaviour {
 		VRMeeting.Users.UsersDataHandler usersData = VRMeetingDataManager.instance.UsersData;
 		sharedModels = GetAllSharedModels();
 		sharedModels.ForEach((x) => {
-			// Unlike the placed-info handler, x.Model is not checked for null here. For streaming
-			// models the estimate is refreshed before the estimator is added to the list.
+			// A model still loading has no Model object yet and is skipped. For streaming models
+			// the estimate is refreshed before the estimator is added to the list.
+			if( null == x.Model) {
+				return;
+			}
 			RecordMemory.ModelMemoryUsageEstimator estimator = x.Model.GetComponent<RecordMemory.ModelMemoryUsageEstimator>();
 			if(null != estimator) {
 					if(x.metadata.IsPolygonStreaming) {

@@ -48,8 +48,8 @@ namespace VRMeeting.Menu
             Debug.Log($"[PDSGlobalSettingsPolygonBudgetInputController][OnInputEditBoxClick][Enter]");
             OpenKeyboard();
             EnableInputEditBoxCursor();
-            // Hides the committed value while editing. It is shown again on Enter or when the
-            // budget is committed. Closing the keyboard alone does not show it again.
+            // Hides the committed value while editing. It is shown again on Enter, when the
+            // budget is committed, or when the keyboard is closed.
             originalBudgetText.gameObject.SetActive(false);
             Debug.Log($"[PDSGlobalSettingsPolygonBudgetInputController][OnInputEditBoxClick][Leave]");
         }
@@ -61,9 +61,8 @@ namespace VRMeeting.Menu
             var headTransform = CommonComponent.VRSystem.instance.HmdManager.CameraHeadObj.transform;
             // Places the keyboard 0.65 units ahead of the head and 0.55 units below it.
             var outputPos = headTransform.position + headTransform.forward * 0.65f + new Vector3(0, -0.55f, 0);
-            // Tilts the keyboard 50 degrees further in pitch. The z component reads the raw
-            // quaternion z, not an Euler angle.
-            var rotation = new Vector3(headTransform.rotation.eulerAngles.x + 50.0f, headTransform.rotation.eulerAngles.y, headTransform.rotation.z);
+            // Tilts the keyboard 50 degrees further in pitch, with the head's yaw and roll.
+            var rotation = new Vector3(headTransform.rotation.eulerAngles.x + 50.0f, headTransform.rotation.eulerAngles.y, headTransform.rotation.eulerAngles.z);
             // Clears the field before the cursor is enabled, so the cursor starts on empty text.
             SetInputEditBoxText(string.Empty);
             EnableInputEditBoxCursor();
@@ -125,6 +124,7 @@ namespace VRMeeting.Menu
             CommonComponent.ManagerComponent<MultiLanguageKeyboardManager>.Instance.CloseKeyboard(gameObject.GetInstanceID());
             CommonComponent.ManagerComponent<MultiLanguageKeyboardManager>.Instance.UnRegisterInputField(inputEditBoxInputField);
             DisableInputEditBoxCursor();
+            originalBudgetText.gameObject.SetActive(true);
             Debug.Log($"[PDSGlobalSettingsPolygonBudgetInputController][OnKeyboardCloseBtnClicked][Leave]");
         }
 

@@ -116,6 +116,10 @@ namespace VRMeeting.Tests
             controller.RemoveUsersFromAllRegion(new List<User> { users.GetOnlineUser("user-dave") });
             EngineHost.Run(0.2f);
             Assert.Equal(new[] { "Dave" }, Unassigned(overview));
+            overview.transform.Find("Users").Cast<Transform>().Select(t => t.GetComponent<SingleBreakoutUserUiController>()).Single(u => u.gameObject.activeSelf).OnCheckOffBtnClick();
+            overview.GetComponent<BreakoutOverviewUiView>().RemoveCheckedUsers();
+            EngineHost.Step();
+            Assert.Empty(overview.GetComponent<BreakoutOverviewUiView>().GetAllCheckedUsers());
 
             controller.OnStartBreakoutBtnClick();
             EngineHost.Step();
@@ -153,6 +157,8 @@ namespace VRMeeting.Tests
             Assert.Equal(4, Unassigned(overview).Count);
             Assert.False(noResult.activeSelf);
             Assert.Equal("Search by name", overview.GetComponent<BreakoutOverviewUiView>().GetSearchFieldText());
+            controller.OnSearchButtonPress();
+            Assert.Equal((4, false), (Unassigned(overview).Count, noResult.activeSelf));
         }
 
         [Fact]
@@ -177,9 +183,11 @@ namespace VRMeeting.Tests
             Assert.Equal(2, overview.NumOfRegions);
             Assert.Equal(new[] { "Alice (me)", "Bob (owner)", "Carol", "Dave" }, overview.transform.Find("Users").Cast<Transform>().Select(t => Text(t.gameObject, "Name")));
 
+            overview.OnSearchTextFieldPress();
             overview.OnBackBtnClick();
             EngineHost.Step();
             Assert.True(overview == null);
+            Assert.False(ManagerComponent<MultiLanguageKeyboardManager>.Instance.IsOpen);
             Assert.NotNull(Object.FindObjectOfType<BreakoutDisscussionSetupUiController>());
         }
 

@@ -41,7 +41,7 @@ namespace VRMeeting.Tests
             foreach (var type in listened) Listen(type, events, true);
         }
 
-        static readonly Type[] listened = { typeof(ReturnPolygonStreamingBudgetEvent), typeof(CloseModelCommandEvent), typeof(PDSMakeSelfPublishModelIsRoomCreatorCompleteEvent), typeof(ReturnSharedModelPlacedInfosEvent) };
+        static readonly Type[] listened = { typeof(ReturnPolygonStreamingBudgetEvent), typeof(CloseModelCommandEvent), typeof(PDSMakeSelfPublishModelIsRoomCreatorCompleteEvent), typeof(ReturnSharedModelPlacedInfosEvent), typeof(RecordMemory.ReceiveModelMemoryUsageListEvent) };
 
 
         public void Dispose()
@@ -161,6 +161,9 @@ namespace VRMeeting.Tests
             EngineHost.Step();
             Assert.Equal(new long[] { 2 }, ModelIds());
             Assert.True(model.Model == null);
+
+            device.FindSharedModel(2).Model = null;
+            Assert.IsType<RecordMemory.ReceiveModelMemoryUsageListEvent>(Ask(new RecordMemory.GetModelMemoryUsageListEvent()));
         }
 
         [Fact]

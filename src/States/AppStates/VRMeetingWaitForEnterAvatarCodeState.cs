@@ -95,9 +95,10 @@ namespace VRMeeting.States.AppStates
                 return;
             }
 
-            // The key is stored on the local user before the server confirms it, so a failed
-            // registration leaves this new key in place.
+            // The key is stored on the local user before the server confirms it; a failed
+            // registration puts the previous key back.
             waitForEnterAvatarCodeMenuController.EnableLoading();
+            string previousAvatarKey = VRMeetingDataManager.instance.UsersData.Me.AvatarInfo.AvatarKey;
             VRMeetingDataManager.instance.UsersData.Me.AvatarInfo.AvatarKey = eventArg.digits;
 
             VrMeetingWebServiceHelper webService = new VrMeetingWebServiceHelper();
@@ -121,6 +122,7 @@ namespace VRMeeting.States.AppStates
                 (string failMessage) =>
                 {
                     Debug.LogError("[VRMeetingWaitForEnterAvatarCodeState::OnCustomAvatarDigitsEntered] RegisterAvatarKeyAndViveport fail: " + failMessage);
+                    VRMeetingDataManager.instance.UsersData.Me.AvatarInfo.AvatarKey = previousAvatarKey;
                     waitForEnterAvatarCodeMenuController.DisableLoading();
                     waitForEnterAvatarCodeMenuController.SetErrorMessage(failMessage);
                     isWaitingForAvatarKeyAndViveportCallback = false;

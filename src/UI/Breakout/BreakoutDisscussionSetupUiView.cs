@@ -129,14 +129,16 @@ namespace VRMeeting.UI.Breakout
             }
 
             // Runs in Awake, before the language listener is added in OnEnable. Later language
-            // changes arrive through OnPDSSettingsChangedEvent.
+            // changes arrive through OnPDSSettingsChangedEvent, or are picked up in OnEnable.
             SetupL10NTexts();
         }
 
 
         void OnEnable()
         {
-            // The listener exists only while the panel is enabled.
+            // The listener exists only while the panel is enabled, so the labels are set again
+            // here for a language changed while it was disabled.
+            SetupL10NTexts();
             EventBus.StartListeningEvent<PDSSettingsChangedEvent>(OnPDSSettingsChangedEvent);
         }
 

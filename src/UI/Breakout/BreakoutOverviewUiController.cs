@@ -113,8 +113,13 @@ namespace VRMeeting.UI.Breakout
         public void OnBackBtnClick()
         {
             Debug.Log("[BreakoutOverviewUiController][OnBackBtnClick][Enter]");
-            // The viewer is told the overview is closing, then setup reopens with the same owner
-            // map, and only then is this panel destroyed.
+            // The in-room keyboard is closed first, as on close, so it does not stay open with
+            // callbacks into a destroyed panel. The viewer is told the overview is closing, then
+            // setup reopens with the same owner map, and only then is this panel destroyed.
+            if (null != keyboardSpawner)
+            {
+                keyboardSpawner.CloseInRoomKeyboard();
+            }
             EventBus.TriggerEvent(new VfbInformViewerCloseBrkoutOverviewPanelEvent());
             EventBus.TriggerEvent(new VfbShowBreakoutSetupPanelEvent(spaceOwnerMap));
             Destroy(this.gameObject);
@@ -300,7 +305,8 @@ namespace VRMeeting.UI.Breakout
             // rejected.
             keyboardSpawner.CloseInRoomKeyboard();
 
-            if (string.IsNullOrEmpty(inputStr))
+            // The field's default hint is no keyword, so it counts as empty input.
+            if (string.IsNullOrEmpty(inputStr) || inputStr == view.GetDefaultSearchHint())
             {
                 Debug.LogError("[BreakoutOverviewUiController][OnSearchButtonPress][Leave] Empty search keyword.");
                 return;

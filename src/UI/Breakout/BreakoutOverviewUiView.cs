@@ -40,6 +40,7 @@ namespace VRMeeting.UI.Breakout
 
         private GameObject targetRegionGo = null;
         private Coroutine delayReEnableTargetRegionGoCoroutine = null;
+        private GameObject delayReEnableRegionGo = null;
 
         // Cached variables
         BreakoutOverviewUiController uiController = null;
@@ -303,6 +304,7 @@ namespace VRMeeting.UI.Breakout
             // Remove item from the list
             for(int i = 0; i < checkedUsers.Count; i++)
             {
+                usersDict.Remove(checkedUsers[i].User.Profile.Id);
                 Destroy(checkedUsers[i].gameObject);
             }
         }
@@ -494,14 +496,18 @@ namespace VRMeeting.UI.Breakout
 
         public void ReEnableSingleRegionGo(GameObject inGo)
         {
-            // Only one re-enable coroutine runs at a time. A newer request stops the pending one,
-            // so an earlier region may stay inactive if its coroutine was stopped between the two
-            // frames.
+            // Only one re-enable coroutine runs at a time. A newer request stops the pending one
+            // and activates its region, which may have been deactivated between the two frames.
             if(null != delayReEnableTargetRegionGoCoroutine)
             {
                 StopCoroutine(delayReEnableTargetRegionGoCoroutine);
                 delayReEnableTargetRegionGoCoroutine = null;
+                if (null != delayReEnableRegionGo)
+                {
+                    delayReEnableRegionGo.SetActive(true);
+                }
             }
+            delayReEnableRegionGo = inGo;
 
             delayReEnableTargetRegionGoCoroutine = StartCoroutine(DelayReEnableTargetRegionGo(inGo));
         }
