@@ -838,8 +838,7 @@ namespace VRMeeting.AI
                 }
                 else
                 {
-                    var tmpSolution = deepQAssistant;
-                    solutionAssistantObj = Instantiate(tmpSolution);
+                    solutionAssistantObj = Instantiate(deepQAssistant);
                     deepQAssistantController = solutionAssistantObj.GetComponent<IAssistantController>();
                     currentAssistantController = deepQAssistantController;
                     currentAssistantController.Init();
@@ -860,8 +859,7 @@ namespace VRMeeting.AI
                 }
                 else
                 {
-                    var tmpSolution = inHouseAssistant;
-                    solutionAssistantObj = Instantiate(tmpSolution);
+                    solutionAssistantObj = Instantiate(inHouseAssistant);
                     inHouseAssistantController = solutionAssistantObj.GetComponent<IAssistantController>();
                     currentAssistantController = inHouseAssistantController;
                     currentAssistantController.Init();
@@ -882,8 +880,7 @@ namespace VRMeeting.AI
                 }
                 else
                 {
-                    var tmpSolution = inworldAssistant;
-                    solutionAssistantObj = Instantiate(tmpSolution);
+                    solutionAssistantObj = Instantiate(inworldAssistant);
                     inworldAssistantController = solutionAssistantObj.GetComponent<IAssistantController>();
                     currentAssistantController = inworldAssistantController;
                     currentAssistantController.Init();
@@ -909,8 +906,7 @@ namespace VRMeeting.AI
                 }
                 else
                 {
-                    var tmpSolution = deepQAssistant;
-                    solutionAssistantObj = Instantiate(tmpSolution);
+                    solutionAssistantObj = Instantiate(deepQAssistant);
                     deepQAssistantController = solutionAssistantObj.GetComponent<IAssistantController>();
                     currentAssistantController = deepQAssistantController;
 
@@ -932,8 +928,7 @@ namespace VRMeeting.AI
                 }
                 else
                 {
-                    var tmpSolution = inHouseAssistant;
-                    solutionAssistantObj = Instantiate(tmpSolution);
+                    solutionAssistantObj = Instantiate(inHouseAssistant);
                     inHouseAssistantController = solutionAssistantObj.GetComponent<IAssistantController>();
                     currentAssistantController = inHouseAssistantController;
 
@@ -955,8 +950,7 @@ namespace VRMeeting.AI
                 }
                 else
                 {
-                    var tmpSolution = inworldAssistant;
-                    solutionAssistantObj = Instantiate(tmpSolution);
+                    solutionAssistantObj = Instantiate(inworldAssistant);
                     inworldAssistantController = solutionAssistantObj.GetComponent<IAssistantController>();
                     currentAssistantController = inworldAssistantController;
 

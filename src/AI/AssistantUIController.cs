@@ -90,8 +90,8 @@ namespace VRMeeting.AI
 
         private AssistantManager.NpcCharacterType currentNpc = AssistantManager.NpcCharacterType.ViversePod;
 
-        private string npcIdToAvatarIdUrl_1 = "https://npc-profile.example/api/ai-npc/v1/npc/";
-        private const string npcIdToAvatarIdUrl_2 = "/basic";
+        private string npcIdToAvatarIdBaseUrl = "https://npc-profile.example/api/ai-npc/v1/npc/";
+        private const string npcIdToAvatarIdUrlSuffix = "/basic";
         private string currentNpcId = string.Empty;
 
         private const string AvatarTypePublic = "public";
@@ -600,7 +600,7 @@ namespace VRMeeting.AI
                         }
                     }
                 }
-                else if((int)npcCharacterType < 100)
+                else if(npcCharacterType < AssistantManager.NpcCharacterType.ViversePod)
                 {
                     Debug.Log($"[{TAG}][SwitchAvatarAndAudioSource][Not-InHouse] currentNpc type is {npcCharacterType.ToString()}, generate it by built-in file.");
 
@@ -718,23 +718,22 @@ namespace VRMeeting.AI
             Vector3 headPos = CommonComponent.VRSystem.instance.HmdManager.CameraHeadObj.transform.position;
             // The panel point is 2 units along the eye's forward direction from the head. In VR
             // mode only its height is replaced: head height plus 0.3.
-            Vector3 pos1 = headPos + CommonComponent.VRSystem.instance.HmdManager.CameraEyeObj.transform.forward * 2f;
+            Vector3 panelPos = headPos + CommonComponent.VRSystem.instance.HmdManager.CameraEyeObj.transform.forward * 2f;
 
             // The panel yaw is the head yaw plus 180 degrees, so it faces back toward the user.
             // Pitch and roll are dropped so the panel stays upright.
-            float yawQuaternion = CommonComponent.VRSystem.instance.HmdManager.CameraHeadObj.transform.rotation.eulerAngles.y + 180f;
-            Vector3 rot = new Vector3(0, yawQuaternion, 0);
+            float yawAngle = CommonComponent.VRSystem.instance.HmdManager.CameraHeadObj.transform.rotation.eulerAngles.y + 180f;
 
-            voiceCommandChatPanelRotation = rot;
+            voiceCommandChatPanelRotation = new Vector3(0, yawAngle, 0);
             if (deviceModeType == DeviceModeType.VRMODE)
             {
                 // For example, with a head at y 1.6 the VR panel sits at y 1.9, whatever the gaze
                 // pitch.
-                voiceCommandChatPanelPosition = new Vector3(pos1.x, headPos.y + CHATPANEL_VR_HEIGHT_OFFSET, pos1.z);
+                voiceCommandChatPanelPosition = new Vector3(panelPos.x, headPos.y + CHATPANEL_VR_HEIGHT_OFFSET, panelPos.z);
             }
             else
             {
-                voiceCommandChatPanelPosition = pos1;
+                voiceCommandChatPanelPosition = panelPos;
             }
         }
 
@@ -1163,14 +1162,14 @@ namespace VRMeeting.AI
             // later build of the URL in this component uses the stage base.
             if (PDSSettingsUtils.ForceStageServerLocationConfig)
             {
-                npcIdToAvatarIdUrl_1 = "https://npc-profile-stage.example/api/ai-npc/v1/npc/";
+                npcIdToAvatarIdBaseUrl = "https://npc-profile-stage.example/api/ai-npc/v1/npc/";
             }
             
             // The request URL is base + npcId + "/basic". For example, npcId "abc" against the
             // production base produces ".../npc/abc/basic". npcId comes from the current NPC
             // setting, and it is only non-empty when this coroutine is started.
-            npcIdToAvatarIdUrl_1 = VrMeetingWebServiceHelper.ToServerUrl(npcIdToAvatarIdUrl_1);
-            var tempReqUrl = $"{npcIdToAvatarIdUrl_1}{npcId}{npcIdToAvatarIdUrl_2}";
+            npcIdToAvatarIdBaseUrl = VrMeetingWebServiceHelper.ToServerUrl(npcIdToAvatarIdBaseUrl);
+            var tempReqUrl = $"{npcIdToAvatarIdBaseUrl}{npcId}{npcIdToAvatarIdUrlSuffix}";
 
             using (UnityWebRequest webRequest = UnityWebRequest.Get(tempReqUrl))
             {
@@ -1210,19 +1209,19 @@ namespace VRMeeting.AI
                     {
                         // Icon download is started only when the response carries a head icon URL.
                         // Its result arrives through OnDownloadAiNpcHeadIconComplete.
-                        FileOpUiEvents.DownloadFileBtnClickEvent TriggerEvent = new FileOpUiEvents.DownloadFileBtnClickEvent();
+                        FileOpUiEvents.DownloadFileBtnClickEvent downloadFileEvent = new FileOpUiEvents.DownloadFileBtnClickEvent();
                         string tempFileName = basicAvatarData.data.roleAvatarId;
                         // The icon is stored under persistentDataPath/temp/<roleAvatarId>, with
                         // separators normalized to '/'. The directory is created first because the
                         // download writes to that path.
                         string tempFileDownloadPath = Path.Combine(Path.Combine(Application.persistentDataPath, "temp"), tempFileName).Replace('\\', '/');
                         Directory.CreateDirectory(Path.GetDirectoryName(tempFileDownloadPath));
-                        TriggerEvent.landingPath = tempFileDownloadPath;
-                        TriggerEvent.filename = tempFileName;
-                        TriggerEvent.underFolder = VRMeetingDataManager.instance.UsersData.Me.Profile.Id;
+                        downloadFileEvent.landingPath = tempFileDownloadPath;
+                        downloadFileEvent.filename = tempFileName;
+                        downloadFileEvent.underFolder = VRMeetingDataManager.instance.UsersData.Me.Profile.Id;
                         ManagerComponent<VRMeetingDownloadImgManager>.Instance.DownloadImgFromUrl(
                             basicAvatarData.data.avatarData.headIconDataUrl,
-                            TriggerEvent,
+                            downloadFileEvent,
                             null,
                             OnDownloadAiNpcHeadIconComplete);
                     }

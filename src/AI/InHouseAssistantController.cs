@@ -228,7 +228,7 @@ namespace VRMeeting.AI
                             newContent = answer.Substring(latestAudioAnswer.Length);
                             latestAudioAnswer = answer;
                         }
-                        UnityEngine.Debug.Log($"{GetTimestamp()}[{"AssistantController"}][HttpClientStreamHandler] Exiting audio boundary mode. newContent={newContent.Length}");
+                        UnityEngine.Debug.Log($"{GetTimestamp()}[{TAG}][HttpClientStreamHandler] Exiting audio boundary mode. newContent={newContent.Length}");
                         continue;
                     }
                     
@@ -278,7 +278,7 @@ namespace VRMeeting.AI
                     // buffer.
                     if (tempString == "--boundary--\r\n")
                     {
-                        UnityEngine.Debug.Log($"{GetTimestamp()}[{"AssistantController"}][HttpClientStreamHandler] Received end boundary marker. Clearing buffer.");
+                        UnityEngine.Debug.Log($"{GetTimestamp()}[{TAG}][HttpClientStreamHandler] Received end boundary marker. Clearing buffer.");
                         fullBuffer.Clear();
                     }
                 }
@@ -327,7 +327,7 @@ namespace VRMeeting.AI
                     string questionText = Encoding.UTF8.GetString(contentBytes).TrimEnd('\r', '\n');
 
                     question = questionText;
-                    UnityEngine.Debug.Log($"{GetTimestamp()}[{"AssistantController"}][HttpClientStreamHandler] question={question.Length}");
+                    UnityEngine.Debug.Log($"{GetTimestamp()}[{TAG}][HttpClientStreamHandler] question={question.Length}");
                     
                     // Queue UI updates to main thread
                     EnqueueMainThreadAction(() => {
@@ -394,7 +394,7 @@ namespace VRMeeting.AI
                 }
                 else
                 {
-                    UnityEngine.Debug.Log($"{GetTimestamp()}[{"AssistantController"}][HttpClientStreamHandler] Unknown stream type in header: {headerStr}");
+                    UnityEngine.Debug.Log($"{GetTimestamp()}[{TAG}][HttpClientStreamHandler] Unknown stream type in header: {headerStr}");
                     return false;
                 }
             }
@@ -564,7 +564,7 @@ namespace VRMeeting.AI
                         // above compares it with the stopwatch to hold back the next block until
                         // playback is within 0.05 s of running out.
                         totalTime += targetSecond;
-                        UnityEngine.Debug.Log($"{GetTimestamp()}[{"AssistantController"}][HttpClientStreamHandler] FeedPCM16Bytes pcmBytesLength={pcmBytes.Length} pcmBytesTrimLength={pcmBytesTrim.Length} audioByteBuffer={preCount}->{postCount} timeDiff={clipStartStopwatch?.Elapsed.TotalSeconds ?? 0d} timeCount={totalTime} targetSecond={targetSecond} forceFlush={forceFlush}");
+                        UnityEngine.Debug.Log($"{GetTimestamp()}[{TAG}][HttpClientStreamHandler] FeedPCM16Bytes pcmBytesLength={pcmBytes.Length} pcmBytesTrimLength={pcmBytesTrim.Length} audioByteBuffer={preCount}->{postCount} timeDiff={clipStartStopwatch?.Elapsed.TotalSeconds ?? 0d} timeCount={totalTime} targetSecond={targetSecond} forceFlush={forceFlush}");
                     }
                 }
 
@@ -598,9 +598,9 @@ namespace VRMeeting.AI
                     else
                     {
                         float[] audioFloats = PCM16ToFloatArray(pcmBytesTrimCopy);
-                        var clip1 = AudioClip.Create("DuplicateClip", audioFloats.Length, audioClip.channels, audioClip.frequency, false);
-                        clip1.SetData(audioFloats, 0);
-                        CommonComponent.EventBus.TriggerEvent<VRMeeting.Events.Assistant.SaveAudioResponseEvent>(new VRMeeting.Events.Assistant.SaveAudioResponseEvent(VRPrototype.VoiceRecognition.Utilities.WaveFile.CreateWAV(clip1, 16)));
+                        var duplicateClip = AudioClip.Create("DuplicateClip", audioFloats.Length, audioClip.channels, audioClip.frequency, false);
+                        duplicateClip.SetData(audioFloats, 0);
+                        CommonComponent.EventBus.TriggerEvent<VRMeeting.Events.Assistant.SaveAudioResponseEvent>(new VRMeeting.Events.Assistant.SaveAudioResponseEvent(VRPrototype.VoiceRecognition.Utilities.WaveFile.CreateWAV(duplicateClip, 16)));
                     }
                     
                     if (forceFlushCopy)
@@ -1201,7 +1201,7 @@ namespace VRMeeting.AI
                 else if (!cancellationTokenSource.Token.IsCancellationRequested)
                 {
                     // Handle successful completion
-                    UnityEngine.Debug.Log($"{GetTimestamp()}[{"AssistantController"}][HttpClientStreamHandler] Streaming completed successfully");
+                    UnityEngine.Debug.Log($"{GetTimestamp()}[{TAG}][HttpClientStreamHandler] Streaming completed successfully");
                     
                     // Set UI back to Listening state
                     CommonComponent.EventBus.TriggerEvent(new VRMeeting.UI.Event.SetAiNpcUiStatusEvent(AiSolutionStatus.Listening));

@@ -57,13 +57,13 @@ namespace VRMeeting.AR
             // The office is hidden before the join call; a failed join shows it again.
             officeObj.SetActive(false);
             CommonComponent.ManagerComponent<VRMeetingJoinRoomManager>.Instance.JoinFileRoom("YOUR_ROOM_ID", "YOUR_ROOM_PASSWORD",
-                JoinArTestRoomFailCallback);
+                JoinArTestRoomCallback);
         }
 
         /// <summary>
         /// This is called for success too; only the result value tells the two apart.
         /// </summary>
-        private void JoinArTestRoomFailCallback(JoinRoomResultType result, string sMsg)
+        private void JoinArTestRoomCallback(JoinRoomResultType result, string sMsg)
         {
             if (result == JoinRoomResultType.Success)
             {

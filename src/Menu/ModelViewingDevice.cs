@@ -70,19 +70,19 @@ public partial class ModelViewingDevice : MonoBehaviour {
 	private void OnUpdateClosed3DModel(VRMeeting.Events.Multiplayer.VRMeetingMultiplayerUpdateClosed3DModelEvent theEvent) {
 		Debug.Log("[ModelViewingDevice][OnUpdateClosed3DModel][Enter]");
 
-		List<SharedModel> theFalseModels = new List<SharedModel>();
+		List<SharedModel> closedModels = new List<SharedModel>();
 		foreach(SharedModel sharedModel in sharedModels) {
 			if(false == IsModelStillExist(theEvent, sharedModel.ID)) {
-				theFalseModels.Add(sharedModel);
+				closedModels.Add(sharedModel);
 			}
 		}
 
 		// Closing happens in a separate pass over a copied list. Removing from sharedModels while
 		// the foreach above is still walking it would throw.
-		for( int i=theFalseModels.Count-1; i>= 0; --i) {
-			Debug.Log("[ModelViewingDevice][OnUpdateClosed3DModel] close model: " + theFalseModels[i].ID);
-			theFalseModels[i].Close();
-			sharedModels.Remove(theFalseModels[i]);
+		for( int i=closedModels.Count-1; i>= 0; --i) {
+			Debug.Log("[ModelViewingDevice][OnUpdateClosed3DModel] close model: " + closedModels[i].ID);
+			closedModels[i].Close();
+			sharedModels.Remove(closedModels[i]);
 		}
 
 		// The search for ownerless models needs online user data, which exists only after the
@@ -440,9 +440,7 @@ public partial class ModelViewingDevice : MonoBehaviour {
 		Debug.Log("[ModelViewingDevice][OnTelemetryRetrieveSharedModelNumberEvent][Enter]");
 		int num = 0;
 		List<SharedModel> list = this.GetAllSharedModels();
-		// The cast to object makes this a plain reference check that avoids any overloaded
-		// equality.
-		if(null != (object)list) {
+		if(null != list) {
 			num = list.Count;
 		}
 		CommonComponent.EventBus.TriggerEvent(new VRMeeting.Events.TelemetryEvents.TelemetryReturnSharedModelNumberEvent(num));
